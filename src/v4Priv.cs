@@ -8,7 +8,6 @@ namespace SelriVia
 	using System.Runtime.Serialization;
 	using System.Runtime.InteropServices;
 	using System.Text;
-	using ApexBrowser;
 	using System.ComponentModel;
     using System.Net;
     using System.Windows.Forms;
@@ -109,7 +108,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using ApexBrowser;
 
 	// Base class defining the interface for setting up the clsUart or EthernetObject
 	internal abstract class CommunicationsBase:IDisposable
@@ -619,7 +617,7 @@ public class ConfigureApex : Form
 			udpSender = new UdpClient();
 			// Required before sending to the limited broadcast address below.
 			udpSender.EnableBroadcast = true;
-			IPEndPoint target = new IPEndPoint(IPAddress.Parse("255.255.255.255"), 9806);
+			IPEndPoint target = new IPEndPoint(ApexBrowser.BroadcastAddress, 9806);
 			udpSender.Connect(target);
 			if (!udpSender.Client.Connected)
 			{

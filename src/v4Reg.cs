@@ -4,6 +4,12 @@ namespace SelriVia
 	using System;
 
 	/// <summary>
+	/// Tells the worker's ProgressChanged handler which event a report is for; it travels as the
+	/// report's ProgressPercentage.
+	/// </summary>
+	internal enum UploadMessageTypes {UploadConfiguration, UploadWebpage, UploadFirmware, UploadBlockStatus}
+
+	/// <summary>
 	/// called periodically by the event generator while the serial port is being configured
 	/// </summary>
 	public class ConfigurationEventArgs:EventArgs

@@ -1,0 +1,27 @@
+using System.IO;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SelriVia.Tests
+{
+    public class HexFileTests
+    {
+        [Fact]
+        public void LoadingAHexFileSetsTheAddressRangeFromItsRecords()
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, HexFile.Record(0x0100, 0, new byte[16]) + HexFile.Record(0x0110, 0, new byte[6]) + HexFile.EndOfFile);
+
+            using (ApexController controller = new ApexController())
+            {
+                controller.LoadedFileName = path;
+                controller.BrowseAndLoadFile(true);
+
+                Assert.Equal(0x100, controller.MinimumAddress);
+                // 22 bytes are rounded up to whole words: 0x100 + 24 - 1.
+                Assert.Equal(0x117, controller.MaximumAddress);
+            }
+        }
+    }
+}
