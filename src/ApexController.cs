@@ -2227,7 +2227,13 @@ namespace SelriVia
                     // Read the file 100k bytes at a time as to not incur a large memory cost.
                     byte[] buffer = new byte[102401];
                     bytesRead = inFile.Read(buffer, 0, buffer.Length);
-                    postStreamWriter.Write(buffer, 0, bytesRead);
+                    // Mono's request stream sends its whole buffered body again on a write of no
+                    // bytes, so the last, empty read is not written.
+                    if (bytesRead > 0)
+                    {
+                        postStreamWriter.Write(buffer, 0, bytesRead);
+                    }
+
                     totalBytesRead += bytesRead;
                 }
                 while (bytesRead != 0);

@@ -484,7 +484,8 @@ using System.Windows.Forms;
 					// In summary, this is normal when NOTHING is out there to answer your call	but it specifically
 					// tells the client the the port you were sending to is “unreachable” and,
 					// in some cases, Windows raises an unhandled exception when this happens.
-					if (exception.ErrorCode != 10054)
+					// Linux and macOS report the same ICMP message as 10061 (WSAECONNREFUSED).
+					if (exception.ErrorCode != 10054 && exception.ErrorCode != 10061)
 					{
 						throw;
 					}

@@ -1,0 +1,251 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using SelriVia.Properties;
+using Xunit;
+
+namespace SelriVia.Tests
+{
+    /// <summary>
+    /// Firmware update, erase and web page update through ApexController as the windows drive it,
+    /// against the controller stand-in.
+    /// </summary>
+    [Collection("stand-in")]
+    public class UploadTests
+    {
+        private readonly StandIn standIn;
+
+        public UploadTests(StandIn standIn)
+        {
+            this.standIn = standIn;
+        }
+
+        private static byte[] Image(int length)
+        {
+            return Enumerable.Range(0, length).Select(i => (byte)(i * 7 % 251 + 1)).ToArray();
+        }
+
+        /// <summary>
+        /// Writes image as a HEX file, with a www folder beside it holding the given files.
+        /// </summary>
+        private static string HexFileWithWebPages(byte[] image, params string[] webPages)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string path = Path.Combine(folder, "firmware.hex");
+            using (StreamWriter writer = new StreamWriter(path))
+            {
+                for (int address = 0; address < image.Length; address += 16)
+                {
+                    writer.Write(HexFile.Record(address, 0, image.Skip(address).Take(16).ToArray()));
+                }
+
+                writer.Write(HexFile.EndOfFile);
+            }
+
+            if (webPages.Length > 0)
+            {
+                Directory.CreateDirectory(Path.Combine(folder, "www"));
+                foreach (string page in webPages)
+                {
+                    File.WriteAllText(Path.Combine(folder, "www", page), "<html>" + page + "</html>");
+                }
+            }
+
+            return path;
+        }
+
+        /// <summary>
+        /// The flash must hold the image, but for word 5, which makes the eight boot vector words
+        /// add up to zero.
+        /// </summary>
+        private void AssertFlashHolds(byte[] image)
+        {
+            byte[] flash = File.ReadAllBytes(this.standIn.FlashPath);
+            for (int i = 0; i < image.Length; i++)
+            {
+                if (i < 20 || i > 23)
+                {
+                    Assert.True(image[i] == flash[i], "flash byte " + i);
+                }
+            }
+
+            uint sum = 0;
+            for (int word = 0; word < 8; word++)
+            {
+                sum += BitConverter.ToUInt32(flash, word * 4);
+            }
+
+            Assert.Equal(0u, sum);
+        }
+
+        [Fact]
+        public void UpdateFirmwareLogsInOverTelnetAndWritesTheHexFileIntoFlash()
+        {
+            byte[] image = Image(5000);
+            List<string> log = new List<string>();
+            using (ApexController controller = new ApexController())
+            {
+                controller.LoadedFileName = HexFileWithWebPages(image);
+                controller.ExecuteAfterUpload = true;
+                var result = StandIn.Run(controller, () => controller.BeginFirmwareUpload(false), log);
+
+                Assert.Null(result.Error);
+                Assert.False(result.Cancelled);
+            }
+
+            Assert.Contains("Login successful", log);
+            Assert.Contains("Starting Apex", log);
+            this.AssertFlashHolds(image);
+        }
+
+        /// <summary>
+        /// A unit in its boot loader (the Loader option, or found so by the search) skips the
+        /// telnet step; with NoArp the manual ARP dialog comes first, and Verbose logs every step.
+        /// </summary>
+        [Fact]
+        public void UpdateFirmwareOfAUnitInItsBootLoaderSkipsTelnetAndAsksForTheArpEntry()
+        {
+            byte[] image = Image(4100);
+            List<string> log = new List<string>();
+            string dialog = null;
+            Utilities.ArpManagementEnabled = false;
+            Timer answer = new Timer() { Interval = 300 };
+            answer.Tick += delegate
+            {
+                foreach (Form form in Application.OpenForms.OfType<MessageForm>().ToArray())
+                {
+                    dialog = form.Text;
+                    form.DialogResult = DialogResult.OK;
+                }
+            };
+            try
+            {
+                using (ApexController controller = new ApexController())
+                {
+                    controller.LoadedFileName = HexFileWithWebPages(image);
+                    controller.VerboseLogging = true;
+                    answer.Start();
+                    var result = StandIn.Run(controller, () => controller.BeginFirmwareUpload(true), log);
+
+                    Assert.Null(result.Error);
+                }
+            }
+            finally
+            {
+                answer.Dispose();
+                Utilities.ArpManagementEnabled = true;
+                Utilities.SaveSetting("LPC2368_ISP", "Com_Settings", "VerboseLogging", false);
+            }
+
+            Assert.Equal("Manual Operation Required", dialog);
+            Assert.DoesNotContain("Login successful", log);
+            Assert.Contains("Looking for: 'Synchronized<cr>'", log);
+            this.AssertFlashHolds(image);
+        }
+
+        [Fact]
+        public void EraseSetsTheSelectedSectorsToFF()
+        {
+            using (ApexController controller = new ApexController())
+            {
+                controller.Connect();
+                controller.EraseFlash(2, 3, true);
+                controller.Disconnect();
+            }
+
+            byte[] flash = File.ReadAllBytes(this.standIn.FlashPath);
+            Assert.All(flash.Skip(8192).Take(8192), b => Assert.Equal(0xFF, b));
+            Assert.Equal(0, flash[16384]);
+        }
+
+        [Fact]
+        public void UpdateWebPagesPutsEveryFileOfTheWwwFolderOnTheController()
+        {
+            List<string> log = new List<string>();
+            using (ApexController controller = new ApexController())
+            {
+                controller.LoadedFileName = HexFileWithWebPages(Image(16), "index.htm", "setup.htm");
+                var result = StandIn.Run(controller, controller.BeginWebsiteUpload, log);
+
+                Assert.Null(result.Error);
+            }
+
+            Assert.Equal("<html>index.htm</html>", File.ReadAllText(Path.Combine(this.standIn.WwwPath, "index.htm")));
+            Assert.Equal("<html>setup.htm</html>", File.ReadAllText(Path.Combine(this.standIn.WwwPath, "setup.htm")));
+            Assert.Contains("setup.htm Success", log);
+        }
+
+        [Fact]
+        public void CancelStopsTheUploadBetweenSteps()
+        {
+            List<string> log = new List<string>();
+            using (ApexController controller = new ApexController())
+            {
+                controller.LoadedFileName = HexFileWithWebPages(Image(16));
+                var result = StandIn.Run(controller, () => { controller.BeginFirmwareUpload(false); controller.CancelUpload(); }, log);
+
+                Assert.True(result.Cancelled);
+            }
+
+            Assert.DoesNotContain("Erasing flash memory", log);
+        }
+
+        [Fact]
+        public void MistakesEndTheUploadWithTheirMessage()
+        {
+            List<string> log = new List<string>();
+            using (ApexController controller = new ApexController())
+            {
+                // A HEX file with a bad checksum.
+                string hex = HexFileWithWebPages(Image(16));
+                File.WriteAllText(hex, ":10010000000102030405060708090A0B0C0D0E0F76\r\n" + HexFile.EndOfFile);
+                controller.LoadedFileName = hex;
+                var result = StandIn.Run(controller, () => controller.BeginFirmwareUpload(false), log);
+                Assert.Equal("Bad checksum", result.Error.Message);
+                Assert.Contains("Firmware file is missing or corrupt", log);
+
+                // No www folder beside the HEX file.
+                controller.LoadedFileName = HexFileWithWebPages(Image(16));
+                result = StandIn.Run(controller, controller.BeginWebsiteUpload, log);
+                Assert.Equal(string.Format(Resources.FailedWWWFolderNotFound, Path.Combine(Path.GetDirectoryName(controller.LoadedFileName), "www")), result.Error.Message);
+
+                // A wrong password.
+                controller.HttpPassword = "wrong";
+                try
+                {
+                    result = StandIn.Run(controller, () => controller.BeginFirmwareUpload(false), log);
+                    Assert.Equal(Resources.BadUserOrPassword, result.Error.Message);
+                }
+                finally
+                {
+                    controller.HttpPassword = "1234";
+                }
+            }
+        }
+
+        /// <summary>
+        /// Linux answers a datagram to a closed port with ECONNREFUSED on the next receive, on a
+        /// pool thread. The test host outlives an exception there, the program does not, so the
+        /// connect runs in a process of its own and must end in ApexUploaderException.
+        /// </summary>
+        [Fact]
+        public void ConnectingToAUdpPortWithNothingBehindItTimesOut()
+        {
+            Process connect = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SelriVia.Tests.exe") + "\" connect 1")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            });
+            string output = connect.StandardOutput.ReadToEnd() + connect.StandardError.ReadToEnd();
+            connect.WaitForExit();
+
+            Assert.True(connect.ExitCode == 0, output);
+            Assert.Contains(typeof(ApexUploaderException).Name, output);
+        }
+    }
+}
