@@ -307,6 +307,34 @@ namespace SelriVia
         }
 
         /// <summary>
+        /// Yes puts every saved setting back to its default. The getters then answer the
+        /// defaults, which every bound field of this form and of the embedded control reads again.
+        /// </summary>
+        private void buttonReset_Click(Object sender, EventArgs e)
+        {
+            if (MessageForm.Show(Properties.Resources.ResetDefaultsConfirmation,
+                Properties.Resources.ConfirmationTitle,
+                MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
+            {
+                ApexControllerInstance.ResetSettings();
+                ReadBoundValues(this);
+            }
+        }
+
+        private static void ReadBoundValues(Control parent)
+        {
+            foreach (Control control in parent.Controls)
+            {
+                foreach (Binding binding in control.DataBindings)
+                {
+                    binding.ReadValue();
+                }
+
+                ReadBoundValues(control);
+            }
+        }
+
+        /// <summary>
         /// Releases the designer container along with the form's own resources.
         /// </summary>
         protected override void Dispose(bool disposing)
@@ -700,6 +728,7 @@ namespace SelriVia
             resources.ApplyResources(this.buttonReset, "buttonReset");
             this.buttonReset.Name = "buttonReset";
             this.buttonReset.UseVisualStyleBackColor = false;
+            this.buttonReset.Click += new System.EventHandler(this.buttonReset_Click);
             // 
             // checkBoxExecuteAfterUpload
             // 

@@ -77,9 +77,8 @@ namespace SelriVia
 
             try
             {
-                // DeleteSubKeyTree throws ArgumentException when the key is absent, and the
-                // exception reaches the caller.
-                Registry.CurrentUser.DeleteSubKeyTree(keyPath);
+                // An absent key means nothing was saved, so there is nothing to reset.
+                Registry.CurrentUser.DeleteSubKeyTree(keyPath, false);
             }
             finally
             {
