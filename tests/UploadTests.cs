@@ -21,6 +21,7 @@ namespace SelriVia.Tests
         public UploadTests(StandIn standIn)
         {
             this.standIn = standIn;
+            standIn.PointSettingsAtIt();
         }
 
         private static byte[] Image(int length)
@@ -111,24 +112,15 @@ namespace SelriVia.Tests
         {
             byte[] image = Image(4100);
             List<string> log = new List<string>();
-            string dialog = null;
+            List<string> dialogs = new List<string>();
             Utilities.ArpManagementEnabled = false;
-            Timer answer = new Timer() { Interval = 300 };
-            answer.Tick += delegate
-            {
-                foreach (Form form in Application.OpenForms.OfType<MessageForm>().ToArray())
-                {
-                    dialog = form.Text;
-                    form.DialogResult = DialogResult.OK;
-                }
-            };
+            Timer answer = StandIn.AnswerDialogs(DialogResult.OK, dialogs);
             try
             {
                 using (ApexController controller = new ApexController())
                 {
                     controller.LoadedFileName = HexFileWithWebPages(image);
                     controller.VerboseLogging = true;
-                    answer.Start();
                     var result = StandIn.Run(controller, () => controller.BeginFirmwareUpload(true), log);
 
                     Assert.Null(result.Error);
@@ -141,7 +133,7 @@ namespace SelriVia.Tests
                 Utilities.SaveSetting("LPC2368_ISP", "Com_Settings", "VerboseLogging", false);
             }
 
-            Assert.Equal("Manual Operation Required", dialog);
+            Assert.Equal(new[] { "Manual Operation Required" }, dialogs);
             Assert.DoesNotContain("Login successful", log);
             Assert.Contains("Looking for: 'Synchronized<cr>'", log);
             this.AssertFlashHolds(image);
@@ -225,6 +217,32 @@ namespace SelriVia.Tests
                     controller.HttpPassword = "1234";
                 }
             }
+        }
+
+        [Fact]
+        public void AnEmptyAddressUserNameOrPasswordDisablesBothUploadButtons()
+        {
+            using (ApexController controller = new ApexController())
+            using (StandardModeUserControl control = new StandardModeUserControl())
+            {
+                control.ApexControllerInstance = controller;
+                Button firmware = Field<Button>(control, "buttonUploadFirmware");
+                Button webPages = Field<Button>(control, "buttonUploadWebPages");
+                foreach (string name in new[] { "textBoxHttpIpAddress", "textBoxHttpUserName", "textBoxHttpPassword" })
+                {
+                    TextBox field = Field<TextBox>(control, name);
+                    string value = field.Text;
+                    field.Text = " ";
+                    Assert.False(firmware.Enabled || webPages.Enabled, name);
+                    field.Text = value;
+                    Assert.True(firmware.Enabled && webPages.Enabled, name);
+                }
+            }
+        }
+
+        private static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(owner);
         }
 
         /// <summary>
