@@ -93,17 +93,20 @@ namespace SelriVia
         {
             ApexControllerInstance.OnUploadFirmwareStatusVerbose(new FirmwareStatusEventArgs("Closing"));
 
-            if (TcpConnection != null)
+            // Closing the stream ends a pending read, whose callback clears TcpConnection on
+            // another thread, so the connection is closed through a reference of its own.
+            TcpClient connection = TcpConnection;
+            if (connection != null)
             {
                 try
                 {
                     // GetStream throws InvalidOperationException on a socket that is no longer
                     // connected. The outer catch then only clears the reference.
-                    if (TcpConnection.GetStream() != null)
+                    if (connection.GetStream() != null)
                     {
                         try
                         {
-                            TcpConnection.GetStream().Close();
+                            connection.GetStream().Close();
                         }
                         catch (IOException)
                         {
@@ -115,7 +118,7 @@ namespace SelriVia
                         }
                     }
 
-                    TcpConnection.Close();
+                    connection.Close();
                     TcpConnection = null;
                 }
                 catch (IOException)
