@@ -62,9 +62,9 @@ namespace ControllerStandIn
 
             Directory.CreateDirectory(Options["www"]);
             var loopback = IPAddress.Parse(Options["address"]);
-            Start(() => ServeTelnet(new TcpListener(loopback, 23)));
+            Start(() => ServeTcp(new TcpListener(loopback, 23), TelnetSession));
             Start(() => ServeBootLoader(int.Parse(Options["loader-port"])));
-            Start(() => ServeHttp(new TcpListener(loopback, httpPort)));
+            Start(() => ServeTcp(new TcpListener(loopback, httpPort), HttpSession));
             Start(() => ServeDiscovery(new UdpClient(new IPEndPoint(loopback, 9806))));
             Log("Controller stand-in running on {0}: telnet 23, boot loader UDP {1}, HTTP {2}, discovery UDP 9806. Ctrl+C stops it.",
                 loopback, Options["loader-port"], httpPort);
@@ -83,13 +83,16 @@ namespace ControllerStandIn
 
         #region Telnet console
 
-        static void ServeTelnet(TcpListener listener)
+        /// <summary>
+        /// Takes each connection in a session of its own.
+        /// </summary>
+        static void ServeTcp(TcpListener listener, Action<TcpClient> session)
         {
             listener.Start();
             while (true)
             {
                 TcpClient client = listener.AcceptTcpClient();
-                Start(() => TelnetSession(client));
+                Start(() => session(client));
             }
         }
 
@@ -98,13 +101,12 @@ namespace ControllerStandIn
             using (client)
             using (NetworkStream stream = client.GetStream())
             {
-                Action<string> send = text => { byte[] b = Encoding.ASCII.GetBytes(text); stream.Write(b, 0, b.Length); };
                 Log("telnet: connection from {0}", client.Client.RemoteEndPoint);
                 while (true)
                 {
-                    send("Login:");
+                    Send(stream, "Login:");
                     string user = ReadLine(stream);
-                    send("Password:");
+                    Send(stream, "Password:");
                     string password = ReadLine(stream);
                     if (user == null || password == null)
                     {
@@ -117,13 +119,13 @@ namespace ControllerStandIn
                     }
 
                     Log("telnet: login refused for '{0}'", user);
-                    send("\r\nLogin incorrect\r\n");
+                    Send(stream, "\r\nLogin incorrect\r\n");
                 }
 
                 Log("telnet: logged in");
                 while (true)
                 {
-                    send("AquaController>");
+                    Send(stream, "AquaController>");
                     string command = ReadLine(stream);
                     Log("telnet: {0}", command);
                     if (command == null)
@@ -133,7 +135,7 @@ namespace ControllerStandIn
 
                     if (command == "N")
                     {
-                        send(Options["version"] + "\r\n");
+                        Send(stream, Options["version"] + "\r\n");
                     }
                     else if (command == "update")
                     {
@@ -147,7 +149,7 @@ namespace ControllerStandIn
                     }
                     else if (command.Length > 0)
                     {
-                        send("Unknown command\r\n");
+                        Send(stream, "Unknown command\r\n");
                     }
                 }
             }
@@ -430,16 +432,6 @@ namespace ControllerStandIn
         /// <summary>
         /// PUT /name with Basic authentication stores the body as that file in the www folder.
         /// </summary>
-        static void ServeHttp(TcpListener listener)
-        {
-            listener.Start();
-            while (true)
-            {
-                TcpClient client = listener.AcceptTcpClient();
-                Start(() => HttpSession(client));
-            }
-        }
-
         static void HttpSession(TcpClient client)
         {
             using (client)
