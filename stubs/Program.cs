@@ -172,7 +172,7 @@ namespace ControllerStandIn
                 stream.WriteByte((byte)b);
                 if (b == '\n')
                 {
-                    return line.ToString().TrimEnd('\r');
+                    return line.ToString().TrimEnd('\r', '\0');
                 }
 
                 line.Append((char)b);
@@ -554,7 +554,7 @@ namespace ControllerStandIn
                         mask = telegram.Skip(16).Take(4).ToArray();
                         gateway = telegram.Skip(20).Take(4).ToArray();
                         dhcpMode = telegram[24];
-                        hostname = Encoding.ASCII.GetString(telegram, 27, 32).TrimEnd('\0');
+                        hostname = Encoding.ASCII.GetString(telegram, 27, 32).Split('\0')[0];
                         Log("discovery: configured as {0}, {1}, mask {2}, gateway {3}, DHCP {4}, HTTP port {5}{6}", hostname,
                             new IPAddress(address), new IPAddress(mask), new IPAddress(gateway), dhcpMode, httpPort,
                             telegram[25] != 0 ? "; reboot requested" : "");
