@@ -49,9 +49,9 @@ namespace SelriVia.Tests
             WindowsFormsSynchronizationContext.AutoInstall = false;
             List<string> dialogs = new List<string>();
             using (ConfigureApex configure = new ConfigureApex(unit))
-            using (StandIn.AnswerDialogs(DialogResult.Yes, dialogs))
+            using (Forms.AnswerDialogs(DialogResult.Yes, dialogs))
             {
-                ((TextBox)typeof(ConfigureApex).GetField("textBoxHostName", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(configure)).Text = hostname;
+                Forms.Field<TextBox>(configure, "textBoxHostName").Text = hostname;
                 typeof(ConfigureApex).GetMethod("buttonOK_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(configure, new object[] { null, EventArgs.Empty });
             }
 

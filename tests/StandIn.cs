@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
-using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -73,24 +72,6 @@ namespace SelriVia.Tests
         /// Starts an upload as the window does and waits for UploadCompleted, gathering the log.
         /// The worker reports on its own thread, in order, so the wait here holds nothing up.
         /// </summary>
-        /// <summary>
-        /// Answers each modal dialog, as a user would, with result, and notes its title.
-        /// </summary>
-        internal static System.Windows.Forms.Timer AnswerDialogs(DialogResult result, List<string> titles)
-        {
-            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer() { Interval = 300 };
-            timer.Tick += delegate
-            {
-                foreach (Form form in Application.OpenForms.Cast<Form>().Where(form => form.Modal).ToArray())
-                {
-                    titles.Add(form.Text);
-                    form.DialogResult = result;
-                }
-            };
-            timer.Start();
-            return timer;
-        }
-
         internal static RunWorkerCompletedEventArgs Run(ApexController controller, Action start, List<string> log)
         {
             WindowsFormsSynchronizationContext.AutoInstall = false;

@@ -114,7 +114,7 @@ namespace SelriVia.Tests
             List<string> log = new List<string>();
             List<string> dialogs = new List<string>();
             Utilities.ArpManagementEnabled = false;
-            Timer answer = StandIn.AnswerDialogs(DialogResult.OK, dialogs);
+            Timer answer = Forms.AnswerDialogs(DialogResult.OK, dialogs);
             try
             {
                 using (ApexController controller = new ApexController())
@@ -226,11 +226,11 @@ namespace SelriVia.Tests
             using (StandardModeUserControl control = new StandardModeUserControl())
             {
                 control.ApexControllerInstance = controller;
-                Button firmware = Field<Button>(control, "buttonUploadFirmware");
-                Button webPages = Field<Button>(control, "buttonUploadWebPages");
+                Button firmware = Forms.Field<Button>(control, "buttonUploadFirmware");
+                Button webPages = Forms.Field<Button>(control, "buttonUploadWebPages");
                 foreach (string name in new[] { "textBoxHttpIpAddress", "textBoxHttpUserName", "textBoxHttpPassword" })
                 {
-                    TextBox field = Field<TextBox>(control, name);
+                    TextBox field = Forms.Field<TextBox>(control, name);
                     string value = field.Text;
                     field.Text = " ";
                     Assert.False(firmware.Enabled || webPages.Enabled, name);
@@ -238,11 +238,6 @@ namespace SelriVia.Tests
                     Assert.True(firmware.Enabled && webPages.Enabled, name);
                 }
             }
-        }
-
-        private static T Field<T>(object owner, string name)
-        {
-            return (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(owner);
         }
 
         /// <summary>
