@@ -194,6 +194,7 @@ namespace ControllerStandIn
         /// The program connects its UDP socket to the address it sends to, so each answer must come
         /// from that address. The first datagram to a new loopback address arrives on the wildcard
         /// socket; a socket bound to that address is then opened, and it answers from then on.
+        /// Datagrams to any other address are passed over.
         /// </summary>
         static void ServeBootLoader(int port)
         {
@@ -206,6 +207,11 @@ namespace ControllerStandIn
                 EndPoint sender = new IPEndPoint(IPAddress.Any, 0);
                 SocketFlags flags = SocketFlags.None;
                 int length = wildcard.ReceiveMessageFrom(buffer, 0, buffer.Length, ref flags, ref sender, out IPPacketInformation info);
+                if (!IPAddress.IsLoopback(info.Address))
+                {
+                    continue;
+                }
+
                 if (!bound.TryGetValue(info.Address, out Socket socket))
                 {
                     socket = LoaderSocket(new IPEndPoint(info.Address, port));
