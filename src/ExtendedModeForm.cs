@@ -126,8 +126,8 @@ namespace SelriVia
             this.maskedTextBoxSourcePortAddress.DataBindings.Add("Text", ApexControllerInstance, "SourcePortNumber");
             this.maskedTextBoxDestinationPortAddress.DataBindings.Add("Text", ApexControllerInstance, "DestinationPortNumber");
             this.textBoxCrystalFrequency.DataBindings.Add("Text", ApexControllerInstance, "CrystalFrequency");
-            this.numericUpDownStartingSector.DataBindings.Add("Text", ApexControllerInstance, "StartingSector");
-            this.numericUpDownEndingSector.DataBindings.Add("Text", ApexControllerInstance, "EndSector");
+            this.numericUpDownStartingSector.DataBindings.Add("Value", ApexControllerInstance, "StartingSector");
+            this.numericUpDownEndingSector.DataBindings.Add("Value", ApexControllerInstance, "EndSector");
             this.textBoxRunAddress.DataBindings.Add("Text", ApexControllerInstance, "RunAddress");
             this.checkBoxExecuteAfterUpload.DataBindings.Add("Checked", ApexControllerInstance, "ExecuteAfterUpload");
             this.comboBoxExecutionMode.DataBindings.Add("Text", ApexControllerInstance, "ExecutionMode");

@@ -139,19 +139,29 @@ namespace SelriVia.Tests
             this.AssertFlashHolds(image);
         }
 
+        /// <summary>
+        /// Erase in the extended window, with Selected sectors 2 to 3 saved, sets exactly those two
+        /// sectors to FF.
+        /// </summary>
         [Fact]
-        public void EraseSetsTheSelectedSectorsToFF()
+        public void EraseInTheExtendedWindowSetsTheSelectedSectorsToFF()
         {
+            Utilities.SaveSetting("LPC2368_ISP", "Erase_Options", "StartingSector", 2);
+            Utilities.SaveSetting("LPC2368_ISP", "Erase_Options", "EndSector", 3);
+            byte[] before = File.ReadAllBytes(this.standIn.FlashPath);
+            List<string> dialogs = new List<string>();
+            using (Timer answer = Forms.AnswerDialogs(DialogResult.OK, dialogs))
             using (ApexController controller = new ApexController())
+            using (ExtendedModeForm form = new ExtendedModeForm(controller))
             {
-                controller.Connect();
-                controller.EraseFlash(2, 3, true);
-                controller.Disconnect();
+                form.Show();
+                Forms.Field<Button>(form, "buttonErase").PerformClick();
             }
 
             byte[] flash = File.ReadAllBytes(this.standIn.FlashPath);
+            Assert.Equal(new[] { Resources.OperationSuccessTitle }, dialogs);
             Assert.All(flash.Skip(8192).Take(8192), b => Assert.Equal(0xFF, b));
-            Assert.Equal(0, flash[16384]);
+            Assert.True(flash.Take(8192).Concat(flash.Skip(16384)).SequenceEqual(before.Take(8192).Concat(before.Skip(16384))), "only sectors 2 and 3 change");
         }
 
         [Fact]
