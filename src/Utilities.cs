@@ -867,16 +867,16 @@ namespace SelriVia
                     // works for Windows
                     if (string1.IndexOf(controller.MacAddress, StringComparison.OrdinalIgnoreCase) >= 0)
                     {
-                        // The first whitespace-separated token of the matching line is passed on
-                        // as the address to delete.
+                        // A Windows line starts with the address; a Linux line ("? (address) at
+                        // MAC ...") holds it in parentheses as its second word.
                         string[] values = string1.Split(" ".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-                        RemoveHostArpEntry(values[0], controller);
+                        RemoveHostArpEntry(string1.Contains("(") ? values[1] : values[0], controller);
                     }
                     // works for Linux. Convert the MAC address back to the BSD way of representing it with ':' except the leading zero.
                     else if (string1.IndexOf(controller.MacAddress.Substring(1).Replace('-', ':'), StringComparison.OrdinalIgnoreCase) >= 0)
                     {
                         string[] values = string1.Split(" ".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-                        RemoveHostArpEntry(values[0], controller);
+                        RemoveHostArpEntry(string1.Contains("(") ? values[1] : values[0], controller);
                     }
                 }
             }
