@@ -1687,28 +1687,30 @@ namespace SelriVia
                                 checkSum = (short)((checkSum + Utilities.CShort(thisLine.Substring(3, 2))) % 256);
                                 checkSum = (short)((checkSum + Utilities.CShort(thisLine.Substring(5, 2))) % 256);
 
-                                // Sanity check.
+                                // Records may come in any order, so each one widens the range
+                                // on either side.
                                 if (segmentBaseAddress + numBytes - 1 > maxAddress)
                                 {
                                     maxAddress = segmentBaseAddress + numBytes - 1;
-                                    if (segmentBaseAddress < minAddress)
-                                    {
-                                        minAddress = segmentBaseAddress;
-                                    }
+                                }
 
-                                    for (int numberCounter = 0; numberCounter < numBytes; numberCounter++)
-                                    {
-                                        byte data = Utilities.CByte(thisLine.Substring(9 + (numberCounter * 2), 2));
-                                        outputBuffer[segmentBaseAddress - baseValue + numberCounter] = data;
-                                        outputChangeBuffer[segmentBaseAddress - baseValue + numberCounter] = true;
-                                        checkSum = (short)((checkSum + data) % 256);
-                                    }
+                                if (segmentBaseAddress < minAddress)
+                                {
+                                    minAddress = segmentBaseAddress;
+                                }
 
-                                    checkSum = (short)((checkSum + Utilities.CShort(thisLine.Substring(9 + (numBytes * 2), 2))) % 256);
-                                    if (checkSum != 0)
-                                    {
-                                        throw new ApexUploaderException("Bad checksum");
-                                    }
+                                for (int numberCounter = 0; numberCounter < numBytes; numberCounter++)
+                                {
+                                    byte data = Utilities.CByte(thisLine.Substring(9 + (numberCounter * 2), 2));
+                                    outputBuffer[segmentBaseAddress - baseValue + numberCounter] = data;
+                                    outputChangeBuffer[segmentBaseAddress - baseValue + numberCounter] = true;
+                                    checkSum = (short)((checkSum + data) % 256);
+                                }
+
+                                checkSum = (short)((checkSum + Utilities.CShort(thisLine.Substring(9 + (numBytes * 2), 2))) % 256);
+                                if (checkSum != 0)
+                                {
+                                    throw new ApexUploaderException("Bad checksum");
                                 }
                             }
                             else

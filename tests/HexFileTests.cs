@@ -21,6 +21,13 @@ namespace SelriVia.Tests
                 Assert.Equal(0x100, controller.MinimumAddress);
                 // 22 bytes are rounded up to whole words: 0x100 + 24 - 1.
                 Assert.Equal(0x117, controller.MaximumAddress);
+
+                // The same records from the top down give the same range.
+                File.WriteAllText(path, HexFile.Record(0x0110, 0, new byte[6]) + HexFile.Record(0x0100, 0, new byte[16]) + HexFile.EndOfFile);
+                controller.BrowseAndLoadFile(true);
+
+                Assert.Equal(0x100, controller.MinimumAddress);
+                Assert.Equal(0x117, controller.MaximumAddress);
             }
         }
     }
