@@ -377,14 +377,19 @@ namespace SelriVia
 			this.DeWin.Clear();
 			this.ProgressBar1b.Value = 0;
 
-			// These handlers stay attached after the first web upload, so once both upload kinds
-			// have run, each completion fires both completion handlers and both
-			// UploadConfiguration handlers.
+			// These handlers stay attached after the first web upload. The completion and status
+			// handlers step aside once the firmware upload has attached its own, which do the
+			// same, so each line is logged and the controls reset once.
 			if (!this.webpageDelegatesEstablished)
 			{
 				this.webpageDelegatesEstablished = true;
 				this.ApexControllerInstance.UploadCompleted += delegate(object sender2, System.ComponentModel.RunWorkerCompletedEventArgs e2)
 				{
+					if (this.firmwareDelegatesEstablished)
+					{
+						return;
+					}
+
 					this.ProgressBar1b.Value = this.ProgressBar1b.Maximum;
 
 					if (e2.Error != null)
@@ -453,6 +458,11 @@ namespace SelriVia
 
 				this.ApexControllerInstance.UploadFirmwareStatus += delegate(object sender2, FirmwareStatusEventArgs e2)
 				{
+					if (this.firmwareDelegatesEstablished)
+					{
+						return;
+					}
+
 					this.DeWin.AppendText(
 						string.Format(CultureInfo.InvariantCulture, "{0}\r\n", new object[] { e2.Message }));
 				};

@@ -181,6 +181,34 @@ namespace SelriVia.Tests
             Assert.Contains("setup.htm Success", log);
         }
 
+        /// <summary>
+        /// In the standard window, a firmware update after a web page update logs each line once.
+        /// </summary>
+        [Fact]
+        public void AFirmwareUpdateAfterAWebPageUpdateLogsEachLineOnce()
+        {
+            System.Threading.SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            using (ApexController controller = new ApexController())
+            using (StandardWindow window = new StandardWindow(controller))
+            {
+                controller.LoadedFileName = HexFileWithWebPages(Image(16), "index.htm");
+                window.Show();
+                StandardModeUserControl control = Forms.Field<StandardModeUserControl>(window, "standardModeUserControl1");
+                foreach (string button in new[] { "buttonUploadWebPages", "buttonUploadFirmware" })
+                {
+                    Forms.Field<Button>(control, button).PerformClick();
+                    for (DateTime end = DateTime.Now.AddSeconds(60); controller.UploadInProgress && DateTime.Now < end;)
+                    {
+                        Application.DoEvents();
+                    }
+                }
+
+                string log = Forms.Field<TextBox>(control, "DeWin").Text;
+                Assert.Single(log.Split('\n'), line => line.Trim() == Resources.UpdateComplete);
+                Assert.Single(log.Split('\n'), line => line.Trim() == "Upload complete");
+            }
+        }
+
         [Fact]
         public void CancelStopsTheUploadBetweenSteps()
         {
