@@ -1412,6 +1412,10 @@ namespace SelriVia
                                 errCount += 1;
                                 fileCounter = fileCounter2;
                                 this.OnUploadFirmwareStatus(new FirmwareStatusEventArgs(string.Format(CultureInfo.InvariantCulture, "Resending corrupted data, block: {0}", fileCounter)));
+                                // The loop adds 45 before the next line, and the group's lines
+                                // are counted again from its first line.
+                                fileCounter -= 45;
+                                maxLen = 0;
                             }
                             else
                             {
@@ -1441,6 +1445,8 @@ namespace SelriVia
                                 errCount += 1;
                                 fileCounter = fileCounter2;
                                 this.OnUploadFirmwareStatus(new FirmwareStatusEventArgs(string.Format(CultureInfo.InvariantCulture, "Resending corrupted data, block: {0}", fileCounter)));
+                                fileCounter -= 45;
+                                maxLen = 0;
                             }
                         }
                     }

@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Windows.Forms;
 using SelriVia.Properties;
 using Xunit;
@@ -179,6 +182,66 @@ namespace SelriVia.Tests
             Assert.Equal("<html>index.htm</html>", File.ReadAllText(Path.Combine(this.standIn.WwwPath, "index.htm")));
             Assert.Equal("<html>setup.htm</html>", File.ReadAllText(Path.Combine(this.standIn.WwwPath, "setup.htm")));
             Assert.Contains("setup.htm Success", log);
+        }
+
+        /// <summary>
+        /// The first line of block 0's last group (lines 81 to 92) reaches the controller damaged,
+        /// through a relay on port 1067; the controller answers RESEND, and the whole group goes
+        /// again.
+        /// </summary>
+        [Fact]
+        public void AGroupTheControllerAnswersWithResendIsSentAgainWhole()
+        {
+            byte[] image = Image(4100);
+            string damaged = Utilities.UUEncode(80 * 45, 45, image);
+            List<string> log = new List<string>();
+            Utilities.SaveSetting("LPC2368_ISP", "Com_Settings", "DestinationPortNumber", 1067);
+            using (UdpClient relay = new UdpClient(new IPEndPoint(IPAddress.Loopback, 1067)))
+            using (UdpClient loader = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            using (ApexController controller = new ApexController())
+            {
+                IPEndPoint program = null;
+                loader.Connect(IPAddress.Loopback, 1066);
+                new System.Threading.Thread(() => Relay(() => relay.Receive(ref program), datagram =>
+                {
+                    if (damaged != null && Encoding.ASCII.GetString(datagram).StartsWith(damaged))
+                    {
+                        damaged = null;
+                        datagram[1] ^= 1;
+                    }
+
+                    loader.Send(datagram, datagram.Length);
+                })) { IsBackground = true }.Start();
+                new System.Threading.Thread(() => Relay(() => { IPEndPoint from = null; return loader.Receive(ref from); }, datagram => relay.Send(datagram, datagram.Length, program))) { IsBackground = true }.Start();
+
+                controller.LoadedFileName = HexFileWithWebPages(image);
+                var result = StandIn.Run(controller, () => controller.BeginFirmwareUpload(false), log);
+
+                Assert.Null(result.Error);
+            }
+
+            Assert.Contains("Resending corrupted data, block: 3600", log);
+            this.AssertFlashHolds(image);
+        }
+
+        /// <summary>
+        /// Passes each datagram received on, until the sockets close.
+        /// </summary>
+        private static void Relay(Func<byte[]> receive, Action<byte[]> send)
+        {
+            try
+            {
+                while (true)
+                {
+                    send(receive());
+                }
+            }
+            catch (ObjectDisposedException)
+            {
+            }
+            catch (SocketException)
+            {
+            }
         }
 
         /// <summary>
