@@ -1595,7 +1595,7 @@ namespace SelriVia
             // After the erase, the buffer is reset to 0xff and the change flags cleared for the
             // erased sectors. Unless includeChangeBuffer is set, this only applies to addresses
             // past MaximumAddress, so loaded image bytes stay.
-            for (int i = Utilities.StartOfSector(fromSector, this.SectorModel); i < Utilities.EndOfSector(toSector, this.SectorModel); i++)
+            for (int i = Utilities.StartOfSector(fromSector, this.SectorModel); i <= Utilities.EndOfSector(toSector, this.SectorModel); i++)
             {
                 if (includeChangeBuffer || i > this.MaximumAddress)
                 {

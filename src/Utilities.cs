@@ -439,42 +439,43 @@ namespace SelriVia
         }
 
         /// <summary>
-        /// Uses the same sector ranges as StartOfSector and throws ArgumentException outside them.
+        /// Returns the last byte address of a sector, the one before the next sector starts. Uses
+        /// the same sector ranges as StartOfSector and throws ArgumentException outside them.
         /// </summary>
         internal static int EndOfSector(byte sector, int sectorModel)
         {
             if (sectorModel == 0)
             {
-                return sector * 8192 - 1;
+                return (sector + 1) * 8192 - 1;
             }
             if (sectorModel == 1)
             {
                 if (sector >= 0 && sector < 8)
                 {
-                    return sector * 8192 - 1;
+                    return (sector + 1) * 8192 - 1;
                 }
                 if (sector >= 8 && sector < 10)
                 {
-                    return (sector - 8) * 65536 + 65536 - 1;
+                    return (sector - 7) * 65536 + 65536 - 1;
                 }
                 if (sector >= 10 && sector < 17)
                 {
-                    return (sector - 10) * 8192 + 196608 - 1;
+                    return (sector - 9) * 8192 + 196608 - 1;
                 }
             }
             if (sectorModel == 2)
             {
                 if (sector >= 0 && sector < 8)
                 {
-                    return sector * 4096 - 1;
+                    return (sector + 1) * 4096 - 1;
                 }
                 if (sector >= 8 && sector < 22)
                 {
-                    return (sector - 8) * 32768 + 32768 - 1;
+                    return (sector - 7) * 32768 + 32768 - 1;
                 }
                 if (sector >= 22 && sector < 27)
                 {
-                    return (sector - 22) * 4096 + 491520 - 1;
+                    return (sector - 21) * 4096 + 491520 - 1;
                 }
             }
             throw new System.ArgumentException("Address");

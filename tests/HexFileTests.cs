@@ -30,5 +30,20 @@ namespace SelriVia.Tests
                 Assert.Equal(0x117, controller.MaximumAddress);
             }
         }
+
+        /// <summary>
+        /// The range an upload erases ends on the last byte of its last sector, in each layout.
+        /// </summary>
+        [Fact]
+        public void EachSectorEndsTheByteBeforeTheNextBegins()
+        {
+            foreach (int[] model in new[] { new[] { 0, 30 }, new[] { 1, 16 }, new[] { 2, 26 } })
+            {
+                for (byte sector = 0; sector < model[1]; sector++)
+                {
+                    Assert.Equal(Utilities.StartOfSector((byte)(sector + 1), model[0]) - 1, Utilities.EndOfSector(sector, model[0]));
+                }
+            }
+        }
     }
 }
