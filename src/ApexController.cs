@@ -1052,6 +1052,12 @@ namespace SelriVia
                     }
                     while (errorCount < 5);
 
+                    // After five failures the block is not in flash, so the upload ends here.
+                    if (errorCount >= 5)
+                    {
+                        throw new ApexUploaderException("Cannot communicate with Apex");
+                    }
+
                     // Clears the change flags for the bytes just sent.
                     for (int i = startAddress; i <= (startAddress + numberBytes) - 1; i++)
                     {

@@ -185,9 +185,8 @@ namespace SelriVia.Tests
         }
 
         /// <summary>
-        /// The first line of block 0's last group (lines 81 to 92) reaches the controller damaged,
-        /// through a relay on port 1067; the controller answers RESEND, and the whole group goes
-        /// again.
+        /// The first line of block 0's last group (lines 81 to 92) reaches the controller damaged;
+        /// the controller answers RESEND, and the whole group goes again.
         /// </summary>
         [Fact]
         public void AGroupTheControllerAnswersWithResendIsSentAgainWhole()
@@ -195,25 +194,18 @@ namespace SelriVia.Tests
             byte[] image = Image(4100);
             string damaged = Utilities.UUEncode(80 * 45, 45, image);
             List<string> log = new List<string>();
-            Utilities.SaveSetting("LPC2368_ISP", "Com_Settings", "DestinationPortNumber", 1067);
-            using (UdpClient relay = new UdpClient(new IPEndPoint(IPAddress.Loopback, 1067)))
-            using (UdpClient loader = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            using (new LoaderRelay(datagram =>
+            {
+                if (damaged != null && Encoding.ASCII.GetString(datagram).StartsWith(damaged))
+                {
+                    damaged = null;
+                    datagram[1] ^= 1;
+                }
+
+                return datagram;
+            }))
             using (ApexController controller = new ApexController())
             {
-                IPEndPoint program = null;
-                loader.Connect(IPAddress.Loopback, 1066);
-                new System.Threading.Thread(() => Relay(() => relay.Receive(ref program), datagram =>
-                {
-                    if (damaged != null && Encoding.ASCII.GetString(datagram).StartsWith(damaged))
-                    {
-                        damaged = null;
-                        datagram[1] ^= 1;
-                    }
-
-                    loader.Send(datagram, datagram.Length);
-                })) { IsBackground = true }.Start();
-                new System.Threading.Thread(() => Relay(() => { IPEndPoint from = null; return loader.Receive(ref from); }, datagram => relay.Send(datagram, datagram.Length, program))) { IsBackground = true }.Start();
-
                 controller.LoadedFileName = HexFileWithWebPages(image);
                 var result = StandIn.Run(controller, () => controller.BeginFirmwareUpload(false), log);
 
@@ -225,22 +217,74 @@ namespace SelriVia.Tests
         }
 
         /// <summary>
-        /// Passes each datagram received on, until the sockets close.
+        /// The controller never hears a W command, so every try at block 0 fails: after the fifth
+        /// the upload ends with an error, and the block is not reported sent.
         /// </summary>
-        private static void Relay(Func<byte[]> receive, Action<byte[]> send)
+        [Fact]
+        public void ABlockThatFailsFiveTimesEndsTheUploadWithAnError()
         {
-            try
+            List<string> log = new List<string>();
+            Utilities.SaveSetting("LPC2368_ISP", "Com_Settings", "TimeOut", "1000");
+            using (new LoaderRelay(datagram => Encoding.ASCII.GetString(datagram).StartsWith("W ") ? null : datagram))
+            using (ApexController controller = new ApexController())
             {
-                while (true)
+                controller.LoadedFileName = HexFileWithWebPages(Image(16));
+                controller.ExecuteAfterUpload = false;
+                var result = StandIn.Run(controller, () => controller.BeginFirmwareUpload(false), log);
+                controller.ExecuteAfterUpload = true;
+
+                Assert.Equal("Cannot communicate with Apex", result.Error.Message);
+            }
+
+            Assert.DoesNotContain("Sent block: 0 of 0 successful.", log);
+        }
+
+        /// <summary>
+        /// Relays the boot loader's datagrams between the program, on port 1067, and the stand-in;
+        /// each one from the program goes through alter first, and a null from it is dropped.
+        /// </summary>
+        private sealed class LoaderRelay : IDisposable
+        {
+            private readonly UdpClient relay = new UdpClient(new IPEndPoint(IPAddress.Loopback, 1067));
+            private readonly UdpClient loader = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+            private IPEndPoint program;
+
+            internal LoaderRelay(Func<byte[], byte[]> alter)
+            {
+                Utilities.SaveSetting("LPC2368_ISP", "Com_Settings", "DestinationPortNumber", 1067);
+                this.loader.Connect(IPAddress.Loopback, 1066);
+                Start(() => alter(this.relay.Receive(ref this.program)), datagram => this.loader.Send(datagram, datagram.Length));
+                Start(() => { IPEndPoint from = null; return this.loader.Receive(ref from); }, datagram => this.relay.Send(datagram, datagram.Length, this.program));
+            }
+
+            private static void Start(Func<byte[]> receive, Action<byte[]> send)
+            {
+                new System.Threading.Thread(() =>
                 {
-                    send(receive());
-                }
+                    try
+                    {
+                        while (true)
+                        {
+                            byte[] datagram = receive();
+                            if (datagram != null)
+                            {
+                                send(datagram);
+                            }
+                        }
+                    }
+                    catch (ObjectDisposedException)
+                    {
+                    }
+                    catch (SocketException)
+                    {
+                    }
+                }) { IsBackground = true }.Start();
             }
-            catch (ObjectDisposedException)
+
+            public void Dispose()
             {
-            }
-            catch (SocketException)
-            {
+                this.relay.Close();
+                this.loader.Close();
             }
         }
 
