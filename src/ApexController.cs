@@ -812,10 +812,13 @@ namespace SelriVia
                     message.Append(Resources.SuMessage);
                 }
 
-                // Cancel ends the upload before the worker is started. UploadInProgress has
-                // already been set to true at this point.
+                // Cancel ends the upload before the worker is started, so no upload is left in
+                // progress.
                 if (MessageForm.Show(message.ToString(), "Manual Operation Required", MessageBoxButtons.OKCancel, MessageBoxIcon.Hand) == DialogResult.Cancel)
                 {
+                    this.UploadInProgress = false;
+                    this.UploadWorker.Dispose();
+                    this.UploadWorker = null;
                     throw new InvalidOperationException(Resources.UpdateCancelled);
                 }
             }

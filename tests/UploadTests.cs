@@ -109,6 +109,7 @@ namespace SelriVia.Tests
         /// <summary>
         /// A unit in its boot loader (the Loader option, or found so by the search) skips the
         /// telnet step; with NoArp the manual ARP dialog comes first, and Verbose logs every step.
+        /// Cancel in that dialog leaves no upload in progress, so the next one starts.
         /// </summary>
         [Fact]
         public void UpdateFirmwareOfAUnitInItsBootLoaderSkipsTelnetAndAsksForTheArpEntry()
@@ -117,13 +118,16 @@ namespace SelriVia.Tests
             List<string> log = new List<string>();
             List<string> dialogs = new List<string>();
             Utilities.ArpManagementEnabled = false;
-            Timer answer = Forms.AnswerDialogs(DialogResult.OK, dialogs);
+            Timer answer = Forms.AnswerDialogs(DialogResult.Cancel, dialogs);
             try
             {
                 using (ApexController controller = new ApexController())
                 {
                     controller.LoadedFileName = HexFileWithWebPages(image);
                     controller.VerboseLogging = true;
+                    Assert.Throws<InvalidOperationException>(() => controller.BeginFirmwareUpload(true));
+                    answer.Dispose();
+                    answer = Forms.AnswerDialogs(DialogResult.OK, dialogs);
                     var result = StandIn.Run(controller, () => controller.BeginFirmwareUpload(true), log);
 
                     Assert.Null(result.Error);
@@ -136,7 +140,7 @@ namespace SelriVia.Tests
                 Utilities.SaveSetting("LPC2368_ISP", "Com_Settings", "VerboseLogging", false);
             }
 
-            Assert.Equal(new[] { "Manual Operation Required" }, dialogs);
+            Assert.Equal(new[] { "Manual Operation Required", "Manual Operation Required" }, dialogs);
             Assert.DoesNotContain("Login successful", log);
             Assert.Contains("Looking for: 'Synchronized<cr>'", log);
             this.AssertFlashHolds(image);
