@@ -583,7 +583,7 @@ namespace SelriVia
         /// <summary>
         /// Returns the address, within the HttpIPAddress subnet, from the first arp -a line holding
         /// the controller's MAC as stored. Returns empty when no line does. The matching line must
-        /// contain that subnet and a space after the address.
+        /// contain that subnet; the address ends at the next space or the end of the line.
         /// </summary>
         internal static string FindHostArpMacEntry(ApexController controller)
         {
@@ -607,19 +607,20 @@ namespace SelriVia
 
                 arpProcess.Start();
                 arpProcess.StartInfo.RedirectStandardError = true;
-                arpProcess.WaitForExit();
-                // Both CR and LF act as separators and empty entries are dropped, so CRLF and LF
-                // output split the same way.
+                // The output is read before the wait, so a listing larger than the pipe cannot
+                // keep arp from exiting. Both CR and LF act as separators and empty entries are
+                // dropped, so CRLF and LF output split the same way.
                 string[] output = arpProcess.StandardOutput.ReadToEnd().Split("\r\n".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                arpProcess.WaitForExit();
 
                 controller.HttpIPAddress = controller.HttpIPAddress; // hack for the property to search for the correct IP address
                 string subnet = controller.HttpIPAddress.Substring(0, controller.HttpIPAddress.LastIndexOf(".", StringComparison.OrdinalIgnoreCase) + 1);
                 foreach (string line in output)
                 {
-                    if (line.IndexOf(controller.MacAddress, StringComparison.OrdinalIgnoreCase) >= 0)
+                    if (line.IndexOf(controller.MacAddress, StringComparison.OrdinalIgnoreCase) >= 0 && line.IndexOf(subnet) >= 0)
                     {
                         string ipAddressPart = line.Substring(line.IndexOf(subnet));
-                        string ipAddress = ipAddressPart.Substring(0, ipAddressPart.IndexOf(" "));
+                        string ipAddress = ipAddressPart.Split(' ')[0];
 
 
                         for (int i = 1; i < ipAddress.Length; i++)
@@ -672,8 +673,8 @@ namespace SelriVia
 
                 arpProcess.Start();
                 arpProcess.StartInfo.RedirectStandardError = true;
-                arpProcess.WaitForExit();
                 string[] output = arpProcess.StandardOutput.ReadToEnd().Split("\r\n".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                arpProcess.WaitForExit();
 
                 controller.HttpIPAddress = controller.HttpIPAddress; // hack for the property to search for the correct IP address
                 string subnet = controller.HttpIPAddress.Substring(0, controller.HttpIPAddress.LastIndexOf(".", StringComparison.OrdinalIgnoreCase) + 1);
@@ -681,8 +682,9 @@ namespace SelriVia
                 {
                     if (line.IndexOf(notFoundIP, StringComparison.OrdinalIgnoreCase) >= 0)
                     {
-                        string ipAddressPart = line.Substring(line.IndexOf(subnet));
-                        string ipAddress = ipAddressPart.Substring(0, ipAddressPart.IndexOf(" "));
+                        // A line without the subnet still names the address, where it stands.
+                        string ipAddressPart = line.Substring(line.IndexOf(subnet) >= 0 ? line.IndexOf(subnet) : line.IndexOf(notFoundIP, StringComparison.OrdinalIgnoreCase));
+                        string ipAddress = ipAddressPart.Split(' ')[0];
 
 
                         for (int i = 1; i < ipAddress.Length; i++)
@@ -796,8 +798,8 @@ namespace SelriVia
 
                 arpProcess.Start();
                 arpProcess.StartInfo.RedirectStandardError = true;
-                arpProcess.WaitForExit();
                 string results = arpProcess.StandardOutput.ReadToEnd();
+                arpProcess.WaitForExit();
                 controller.OnUploadFirmwareStatusVerbose(new FirmwareStatusEventArgs(String.Format(CultureInfo.InvariantCulture, Properties.Resources.VerifyArpPresentController, controller.IPAddress, controller.MacAddress)));
                 controller.OnUploadFirmwareStatusVerbose(new FirmwareStatusEventArgs(String.Format(CultureInfo.InvariantCulture, Properties.Resources.VerifyArpPresent, results)));
                 // works for Windows
@@ -859,8 +861,8 @@ namespace SelriVia
 
                 arpProcess.Start();
                 arpProcess.StartInfo.RedirectStandardError = true;
-                arpProcess.WaitForExit();
                 string[] results = arpProcess.StandardOutput.ReadToEnd().Split("\r\n".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                arpProcess.WaitForExit();
 
                 foreach (string string1 in results)
                 {
@@ -909,6 +911,7 @@ namespace SelriVia
             controller.OnUploadFirmwareStatusVerbose(new FirmwareStatusEventArgs(String.Format(CultureInfo.InvariantCulture, Properties.Resources.RemoveArpCommandLine, commandLineArg)));
             arpProcess.Start();
             arpProcess.WaitForExit();
+            arpProcess.Dispose();
         }
     }
 }

@@ -147,6 +147,65 @@ namespace SelriVia.Tests
         }
 
         /// <summary>
+        /// With ARP management on, a unit in its boot loader gets its ARP entry from the arp tool;
+        /// here one whose listing is far larger than a pipe holds, with the controller's MAC on
+        /// another network and the IP upload address taken, so the next address is used. The
+        /// entry goes again with the controller.
+        /// </summary>
+        [Fact]
+        public void UpdateFirmwareOfAUnitInItsBootLoaderCreatesItsArpEntry()
+        {
+            string table = FakeArp("? (10.1.1.5) at 0c:1d:12:e0:1f:10 [ether] on eth1\n? (127.0.0.2) at 00:00:00:00:00:02 [ether] on lo\n");
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", Path.GetDirectoryName(table) + ":" + path);
+            byte[] image = Image(64);
+            List<string> log = new List<string>();
+            try
+            {
+                using (ApexController controller = new ApexController())
+                {
+                    controller.LoadedFileName = HexFileWithWebPages(image);
+                    var result = StandIn.Run(controller, () => controller.BeginFirmwareUpload(true), log);
+
+                    Assert.Null(result.Error);
+                    Assert.Equal("127.0.0.3", controller.IPAddress);
+                    Assert.Contains("(127.0.0.3) at c:1d:12:e0:1f:10", File.ReadAllText(table));
+
+                    // A line that names the address without the HTTP address's network part.
+                    controller.HttpIPAddress = "board.example";
+                    controller.IPAddress = "127.0.0.2";
+                    Assert.Equal("127.0.0.2", Utilities.FindHostArpIPEntry(controller));
+                }
+
+                Assert.DoesNotContain("127.0.0.3", File.ReadAllText(table));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
+
+            this.AssertFlashHolds(image);
+        }
+
+        /// <summary>
+        /// Writes an arp command that lists 2000 other entries and then those of its table, which
+        /// starts as entries and takes -s and -d; returns the table's path.
+        /// </summary>
+        private static string FakeArp(string entries)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string table = Path.Combine(folder, "table");
+            File.WriteAllText(table, entries);
+            File.WriteAllText(Path.Combine(folder, "arp"), "#!/bin/sh\ntable=\"$(dirname \"$0\")/table\"\ncase \"$1\" in\n"
+                + "-a) seq 2000 | sed 's/.*/? (10.0.0.&) at 00:00:00:00:00:01 [ether] on eth9/'; cat \"$table\" ;;\n"
+                + "-s) echo \"? ($2) at $3 [ether] PERM on lo\" >> \"$table\" ;;\n"
+                + "-d) grep -v \"($2)\" \"$table\" > \"$table.new\"; mv \"$table.new\" \"$table\" ;;\nesac\n");
+            Process.Start("chmod", "+x \"" + Path.Combine(folder, "arp") + "\"").WaitForExit();
+            return table;
+        }
+
+        /// <summary>
         /// Erase in the extended window, with Selected sectors 2 to 3 saved, sets exactly those two
         /// sectors to FF.
         /// </summary>
