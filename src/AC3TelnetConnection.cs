@@ -101,7 +101,7 @@ namespace SelriVia
                 try
                 {
                     // GetStream throws InvalidOperationException on a socket that is no longer
-                    // connected. The outer catch then only clears the reference.
+                    // connected. The outer catch then closes the client and clears the reference.
                     if (connection.GetStream() != null)
                     {
                         try
@@ -127,6 +127,7 @@ namespace SelriVia
                 }
                 catch (InvalidOperationException)
                 {
+                    connection.Close();
                     TcpConnection = null;
                 }
             }
@@ -206,7 +207,10 @@ namespace SelriVia
 
         internal override void Send(string data, bool terminateLine)
         {
-            if ((TcpConnection == null) || (!TcpConnection.Connected))
+            // The read and write callbacks clear TcpConnection on another thread, so the
+            // connection is used through a reference of its own.
+            TcpClient connection = TcpConnection;
+            if ((connection == null) || (!connection.Connected))
             {
                 throw new ApexUploaderException("Attempted to send data on closed Telnet connection");
             }
@@ -230,7 +234,7 @@ namespace SelriVia
             System.Byte[] bytes = Encoding.ASCII.GetBytes(data);
 
             // Returns before the data is written; WriteToStream completes the write.
-            TcpConnection.GetStream().BeginWrite(bytes, 0, bytes.Length, sendCallBack, null);
+            connection.GetStream().BeginWrite(bytes, 0, bytes.Length, sendCallBack, null);
         }
 
         #endregion
@@ -278,8 +282,9 @@ namespace SelriVia
             }
             catch (IOException)
             {
-                // Ends the read chain. With TcpConnection null, Send rejects further data.
-                TcpConnection = null;
+                // Ends the read chain and releases the socket. With TcpConnection null, Send
+                // rejects further data.
+                Close();
             }
             catch (InvalidOperationException)
             {
