@@ -2259,6 +2259,8 @@ namespace SelriVia
             }
             catch (WebException)
             {
+                // A request cut short must not be sent as it is; the caller retries the file.
+                throw;
             }
             finally
             {
