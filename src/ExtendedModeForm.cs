@@ -251,7 +251,10 @@ namespace SelriVia
 
         private void AboutToolStripMenuItem_Click(Object sender, EventArgs e)
         {
-            new About().ShowDialog();
+            using (About about = new About())
+            {
+                about.ShowDialog();
+            }
         }
 
         private void buttonErase_Click(Object sender, EventArgs e)
@@ -288,7 +291,7 @@ namespace SelriVia
                 ApexControllerInstance.EraseFlash(startingSector, endingSector, true);
 
                 MessageForm.Show(Properties.Resources.OperationSuccess,
-                Properties.Resources.OperationSuccessTitle, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                Properties.Resources.OperationSuccessTitle, MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
             catch (ApexUploaderException uploaderException)
             {

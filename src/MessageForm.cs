@@ -31,7 +31,10 @@ namespace SelriVia
 			{
 				return MessageBox.Show(text);
 			}
-			return new MessageForm(text, String.Empty, MessageBoxButtons.OK, MessageBoxIcon.Information).ShowDialog();
+			using (MessageForm form = new MessageForm(text, String.Empty, MessageBoxButtons.OK, MessageBoxIcon.Information))
+			{
+				return form.ShowDialog();
+			}
 		}
 
 		/// <summary>
@@ -48,7 +51,10 @@ namespace SelriVia
 			{
 				return MessageBox.Show(text, caption, buttons, icon);
 			}
-			return new MessageForm(text, caption, buttons, icon).ShowDialog();
+			using (MessageForm form = new MessageForm(text, caption, buttons, icon))
+			{
+				return form.ShowDialog();
+			}
 		}
 
 		/// <summary>
@@ -66,7 +72,13 @@ namespace SelriVia
 			{
 				return MessageBox.Show(text, caption, buttons, icon, defaultButton);
 			}
-			return new MessageForm(text, caption, buttons, icon).ShowDialog();
+			using (MessageForm form = new MessageForm(text, caption, buttons, icon))
+			{
+				// Choices fill from button3 leftward, so Button1 is the leftmost button shown.
+				int choices = buttons == MessageBoxButtons.OK ? 1 : (buttons == MessageBoxButtons.AbortRetryIgnore || buttons == MessageBoxButtons.YesNoCancel) ? 3 : 2;
+				form.ActiveControl = new Button[] { form.button1, form.button2, form.button3 }[Math.Min(2, 3 - choices + (int)defaultButton / 256)];
+				return form.ShowDialog();
+			}
 		}
 
 		/// <summary>

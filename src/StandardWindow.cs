@@ -75,7 +75,10 @@ namespace SelriVia
 
         private void AboutToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            new About().ShowDialog();
+            using (About about = new About())
+            {
+                about.ShowDialog();
+            }
         }
 
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using SelriVia.Properties;
@@ -38,6 +39,28 @@ namespace SelriVia.Tests
             {
                 Assert.Equal("127.0.0.7", restarted.IPAddress);
             }
+        }
+
+        /// <summary>
+        /// Help > About opens the About dialog from either window.
+        /// </summary>
+        [Fact]
+        public void HelpAboutOpensTheAboutDialogInEitherWindow()
+        {
+            List<string> dialogs = new List<string>();
+            using (ApexController controller = new ApexController())
+            using (StandardWindow window = new StandardWindow(controller))
+            using (ExtendedModeForm form = new ExtendedModeForm(controller))
+            using (Forms.AnswerDialogs(DialogResult.OK, dialogs))
+            {
+                foreach (Form owner in new Form[] { window, form })
+                {
+                    owner.Show();
+                    Forms.Field<ToolStripMenuItem>(owner, "AboutToolStripMenuItem").PerformClick();
+                }
+            }
+
+            Assert.Equal(2, dialogs.Count);
         }
 
         /// <summary>
