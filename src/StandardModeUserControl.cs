@@ -218,24 +218,22 @@ namespace SelriVia
 
 		private void Upload_Firmware_Click(object sender, EventArgs e)
 		{
+			// While an upload runs, this button acts as Cancel, because its text was swapped when
+			// the upload began; the file is then left as it is.
+			if (this.ApexControllerInstance.UploadInProgress)
+			{
+				CancelUploadOperation();
+				return;
+			}
+
 			try
 			{
-				// The call with true runs before the cancel check, so a load failure returns here
-				// even while an upload is in progress.
 				this.ApexControllerInstance.BrowseAndLoadFile(true);
 			}
 			catch (ApexUploaderException)
 			{
 				this.textBoxHexFilePath.Text = string.Empty;
 				this.textBoxHexFilePath.Focus();
-				return;
-			}
-
-			// While an upload runs, this button acts as Cancel, because its text was swapped when
-			// the upload began.
-			if (this.ApexControllerInstance.UploadInProgress)
-			{
-				CancelUploadOperation();
 				return;
 			}
 
@@ -493,32 +491,34 @@ namespace SelriVia
 
 		private void buttonSearchForApex_Click(object sender, EventArgs e)
 		{
-			ApexBrowser browse = new ApexBrowser();
-			if (browse.ShowDialog() != DialogResult.OK)
+			using (ApexBrowser browse = new ApexBrowser())
 			{
-				return;
-			}
+				if (browse.ShowDialog() != DialogResult.OK)
+				{
+					return;
+				}
 
-			this.browsedAddress = string.Format(
-				CultureInfo.InvariantCulture,
-				"{0}.{1}.{2}.{3}",
-				new object[]
-					{
-						browse.SelectedApex.LastKnownIpAddress[0].ToString(CultureInfo.InvariantCulture),
-						browse.SelectedApex.LastKnownIpAddress[1].ToString(CultureInfo.InvariantCulture),
-						browse.SelectedApex.LastKnownIpAddress[2].ToString(CultureInfo.InvariantCulture),
-						browse.SelectedApex.LastKnownIpAddress[3].ToString(CultureInfo.InvariantCulture)
-					});
-			this.textBoxHttpIpAddress.Text = this.browsedAddress;
-			// WriteValue pushes the text into the bound controller property at once, without
-			// waiting for the box to lose focus.
-			this.textBoxHttpIpAddress.DataBindings[0].WriteValue();
-			this.textBoxHttpTcpPort.Text = browse.SelectedApex.HttpPort.ToString(CultureInfo.InvariantCulture);
-			this.textBoxHttpTcpPort.DataBindings[0].WriteValue();
-			// Any mode other than Default counts as loader mode; the value is used by the next
-			// firmware upload only while the address is unchanged.
-			this.controllerInLoaderMode =
-				!(browse.SelectedApex.CurrentExecutionMode == ApexExecutionMode.Default);
+				this.browsedAddress = string.Format(
+					CultureInfo.InvariantCulture,
+					"{0}.{1}.{2}.{3}",
+					new object[]
+						{
+							browse.SelectedApex.LastKnownIpAddress[0].ToString(CultureInfo.InvariantCulture),
+							browse.SelectedApex.LastKnownIpAddress[1].ToString(CultureInfo.InvariantCulture),
+							browse.SelectedApex.LastKnownIpAddress[2].ToString(CultureInfo.InvariantCulture),
+							browse.SelectedApex.LastKnownIpAddress[3].ToString(CultureInfo.InvariantCulture)
+						});
+				this.textBoxHttpIpAddress.Text = this.browsedAddress;
+				// WriteValue pushes the text into the bound controller property at once, without
+				// waiting for the box to lose focus.
+				this.textBoxHttpIpAddress.DataBindings[0].WriteValue();
+				this.textBoxHttpTcpPort.Text = browse.SelectedApex.HttpPort.ToString(CultureInfo.InvariantCulture);
+				this.textBoxHttpTcpPort.DataBindings[0].WriteValue();
+				// Any mode other than Default counts as loader mode; the value is used by the next
+				// firmware upload only while the address is unchanged.
+				this.controllerInLoaderMode =
+					!(browse.SelectedApex.CurrentExecutionMode == ApexExecutionMode.Default);
+			}
 		}
 
 		#endregion
