@@ -973,7 +973,7 @@ namespace SelriVia
                 this.OnUploadConfiguration(new ConfigurationEventArgs(endBlock - startBlock));
                 for (byte currentBlock = startBlock; currentBlock <= endBlock; currentBlock++)
                 {
-                    this.OnUploadFirmwareStatusWith(new FirmwareStatusWithEventArgs(string.Format(CultureInfo.InvariantCulture, "Sending block: {0} of {1}", currentBlock - startBlock, endBlock - startBlock), (int)(currentBlock - startBlock)));
+                    this.OnUploadFirmwareStatusWith(new FirmwareStatusWithEventArgs(string.Format(CultureInfo.InvariantCulture, "Sending block: {0} of {1}", currentBlock - startBlock, endBlock - startBlock), currentBlock - startBlock));
                     int startAddress;
                     int numberBytes;
 
@@ -987,22 +987,22 @@ namespace SelriVia
                         if (currentBlock == startBlock)
                         {
                             startAddress = this.MinimumAddress;
-                            numberBytes = (int)((this.MaximumAddress - this.MinimumAddress) + 1);
+                            numberBytes = (this.MaximumAddress - this.MinimumAddress) + 1;
                         }
                         else
                         {
-                            startAddress = (int)currentBlock * 4096;
-                            numberBytes = (int)(this.MaximumAddress - (currentBlock * 4096)) + 1;
+                            startAddress = currentBlock * 4096;
+                            numberBytes = this.MaximumAddress - (currentBlock * 4096) + 1;
                         }
                     }
                     else if (currentBlock == startBlock)
                     {
-                        startAddress = (int)this.MinimumAddress;
-                        numberBytes = (int)((currentBlock + 1) * 4096 - this.MinimumAddress);
+                        startAddress = this.MinimumAddress;
+                        numberBytes = (currentBlock + 1) * 4096 - this.MinimumAddress;
                     }
                     else
                     {
-                        startAddress = (int)currentBlock * 4096;
+                        startAddress = currentBlock * 4096;
                         numberBytes = 4096;
                     }
 
@@ -1067,7 +1067,7 @@ namespace SelriVia
                         changeBuffer[i] = false;
                     }
 
-                    this.OnUploadFirmwareStatus(new FirmwareStatusWithEventArgs(string.Format(CultureInfo.InvariantCulture, "Sent block: {0} of {1} successful.", currentBlock - startBlock, endBlock - startBlock), (int)(currentBlock - startBlock)));
+                    this.OnUploadFirmwareStatus(new FirmwareStatusWithEventArgs(string.Format(CultureInfo.InvariantCulture, "Sent block: {0} of {1} successful.", currentBlock - startBlock, endBlock - startBlock), currentBlock - startBlock));
                 }
 
                 if (this.ExecuteAfterUpload)

@@ -226,7 +226,7 @@ using System.Windows.Forms;
 				target = new IPEndPoint(IPAddress.Parse(ApexControllerInstance.IPAddress),
 					Convert.ToInt32(ApexControllerInstance.DestinationPortNumber, CultureInfo.InvariantCulture));
 				ApexControllerInstance.OnUploadFirmwareStatusVerbose(new FirmwareStatusEventArgs(
-					string.Format((IFormatProvider)CultureInfo.InvariantCulture, "Establishing UDP connection to address: {0}:{1}",
+					string.Format(CultureInfo.InvariantCulture, "Establishing UDP connection to address: {0}:{1}",
 						ApexControllerInstance.IPAddress, ApexControllerInstance.DestinationPortNumber)));
 			}
 			else//The BOOTP/DHCP Setup is in here.
@@ -234,7 +234,7 @@ using System.Windows.Forms;
 				target = new IPEndPoint(IPAddress.Parse(ApexControllerInstance.ControllerIPAddress),
 					Convert.ToInt32(ApexControllerInstance.DestinationPortNumber, CultureInfo.InvariantCulture));
 				ApexControllerInstance.OnUploadFirmwareStatusVerbose(new FirmwareStatusEventArgs(
-					string.Format((IFormatProvider)CultureInfo.InvariantCulture, "Establishing UDP connection to address: {0}:{1}",
+					string.Format(CultureInfo.InvariantCulture, "Establishing UDP connection to address: {0}:{1}",
 						ApexControllerInstance.ControllerIPAddress, ApexControllerInstance.DestinationPortNumber)));
 			}
 

@@ -307,27 +307,25 @@ namespace SelriVia
                 // Each output character is a 6-bit value plus 0x20, with 0 sent as 0x60 instead of
                 // a space. For "ABC" (0x41 0x42 0x43) the values are 16, 20, 9, 3 and the line is
                 // "#04)#".
-                byte b4 = (byte)((short)(c & 0x3F) + 0x20);
+                byte b4 = (byte)((c & 0x3F) + 0x20);
                 if (b4 == 0x20)
                 {
                     b4 = 0x60;
                 }
 
-                // Each division is exact because the masked value is a multiple of the divisor, so
-                // the float and Math.Round steps never change the result.
-                byte b3 = (byte)(Math.Round((double)((((short)(c & 0xC0)) / 0x40) + ((short)((b2 & 15) * 4)) + 0x20)));
+                byte b3 = (byte)((c & 0xC0) / 0x40 + (b2 & 15) * 4 + 0x20);
                 if (b3 == 0x20)
                 {
                     b3 = 0x60;
                 }
 
-                byte b5 = (byte)(Math.Round((double)((((short)(b2 & 240)) / ((float)0x10)) + ((short)((b & 3) * 0x10)) + 0x20)));
+                byte b5 = (byte)((b2 & 240) / 0x10 + (b & 3) * 0x10 + 0x20);
                 if (b5 == 0x20)
                 {
                     b5 = 0x60;
                 }
 
-                byte b6 = (byte)(Math.Round((double)((((short)(b & 0xFC)) / ((float)4) + 0x20))));
+                byte b6 = (byte)((b & 0xFC) / 4 + 0x20);
                 if (b6 == 0x20)
                 {
                     b6 = 0x60;
@@ -727,7 +725,7 @@ namespace SelriVia
                     throw new ArgumentException("There was an error creating a shadow IP for the Apex boot loader");
                 }
                 // bump IP address by one and try again
-                string address = String.Format(CultureInfo.InvariantCulture, "{0}.{1}.{2}.{3}", bootLoaderAddress.GetAddressBytes()[0], bootLoaderAddress.GetAddressBytes()[1], bootLoaderAddress.GetAddressBytes()[2], bootLoaderAddress.GetAddressBytes()[3] + (byte)1);
+                string address = String.Format(CultureInfo.InvariantCulture, "{0}.{1}.{2}.{3}", bootLoaderAddress.GetAddressBytes()[0], bootLoaderAddress.GetAddressBytes()[1], bootLoaderAddress.GetAddressBytes()[2], bootLoaderAddress.GetAddressBytes()[3] + 1);
                 SaveSetting("LPC2368_ISP", "Com_Settings", "IpAddress", address);
             }
 
