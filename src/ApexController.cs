@@ -1478,13 +1478,12 @@ namespace SelriVia
         {
             try
             {
-                string response;
                 // The P command takes a start sector and an end sector. Passing the same number
                 // twice prepares one sector.
                 this.apexCommunicationsManager.SendLine("P " + sector.ToString(CultureInfo.InvariantCulture) + " " + sector.ToString(CultureInfo.InvariantCulture));
                 // "0" is the success reply. A failure shows up as an ApexUploaderException from
                 // the wait.
-                response = this.apexCommunicationsManager.WaitForString("0", true);
+                this.apexCommunicationsManager.WaitForString("0", true);
             }
             catch (ApexUploaderException ex)
             {
@@ -1505,11 +1504,10 @@ namespace SelriVia
             try
             {
                 int location = block * 4096;
-                string response;
                 // The copy always moves a full 4096 bytes from the RAM window to the start of the
                 // block, whatever numberBytes was.
                 this.apexCommunicationsManager.SendLine("C " + location.ToString(CultureInfo.InvariantCulture) + " " + NETWORK_RAM_OFFSET.ToString(CultureInfo.InvariantCulture) + " 4096");
-                response = this.apexCommunicationsManager.WaitForString("0", true);
+                this.apexCommunicationsManager.WaitForString("0", true);
             }
             catch (ApexUploaderException ex)
             {
@@ -1528,13 +1526,12 @@ namespace SelriVia
         /// <param name="includeChangeBuffer">if set to <c>true</c> [include change buffer].</param>
         public void EraseFlash(byte fromSector, byte toSector, bool includeChangeBuffer)
         {
-            string response;
             // The range is prepared with P before E erases it. Each command must get "0" back
             // before the next one is sent.
             this.apexCommunicationsManager.SendLine(string.Format(CultureInfo.InvariantCulture, "P {0} {1}", fromSector.ToString(CultureInfo.InvariantCulture), toSector.ToString(CultureInfo.InvariantCulture)));
-            response = this.apexCommunicationsManager.WaitForString("0", true);
+            this.apexCommunicationsManager.WaitForString("0", true);
             this.apexCommunicationsManager.SendLine(string.Format(CultureInfo.InvariantCulture, "E {0} {1}", fromSector.ToString(CultureInfo.InvariantCulture), toSector.ToString(CultureInfo.InvariantCulture)));
-            response = this.apexCommunicationsManager.WaitForString("0", true);
+            this.apexCommunicationsManager.WaitForString("0", true);
         }
 
         /// <summary>
@@ -1675,8 +1672,7 @@ namespace SelriVia
                             throw new ApexUploaderException("File invalid FormatException");
                         }
 
-                        byte numBytes = 0;
-                        numBytes = Utilities.CByte(thisLine.Substring(1, 2));
+                        byte numBytes = Utilities.CByte(thisLine.Substring(1, 2));
                         // The record length must match its byte count: colon, count, address, type
                         // and checksum take 11 characters, plus 2 per data byte. For example, 16
                         // data bytes give 43 characters.
@@ -2227,10 +2223,8 @@ namespace SelriVia
         /// <param name="httpRequest">The HTTP request to upload to.</param>
         internal void AddFile(string addFileName, WebRequest httpRequest)
         {
-            FileStream inFile = null;
-
             // Open the file as a FileStream, in readonly and shared mode (Cross platform).
-            inFile = File.Open(addFileName, FileMode.Open, FileAccess.Read);
+            FileStream inFile = File.Open(addFileName, FileMode.Open, FileAccess.Read);
             BinaryWriter postStreamWriter = null;
             try
             {

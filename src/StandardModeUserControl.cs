@@ -257,14 +257,14 @@ namespace SelriVia
 				this.ApexControllerInstance.UploadFirmwareStatus += delegate(object sender2, FirmwareStatusEventArgs e2)
 				{
 					this.DeWin.AppendText(
-						string.Format(CultureInfo.InvariantCulture, "{0}\r\n", new object[] { e2.Message }));
+						string.Format(CultureInfo.InvariantCulture, "{0}\r\n", e2.Message));
 				};
 
 				this.ApexControllerInstance.UploadFirmwareStatusWith += delegate(object sender2, FirmwareStatusWithEventArgs e2)
 				{
 					this.buttonUploadWebPages.Enabled = false;
 					this.DeWin.AppendText(
-						string.Format(CultureInfo.InvariantCulture, "{0}\r\n", new object[] { e2.Message }));
+						string.Format(CultureInfo.InvariantCulture, "{0}\r\n", e2.Message));
 					// The progress maximum comes from UploadConfiguration; a Total above that
 					// maximum makes the ProgressBar throw ArgumentOutOfRangeException.
 					this.ProgressBar1b.Value = e2.Total;
@@ -313,18 +313,16 @@ namespace SelriVia
 				// Forces the bar to full on every outcome, including failure and cancel.
 				this.ProgressBar1b.Value = this.ProgressBar1b.Maximum;
 
-				bool programUpdateSuccessful;
 				if (e.Error != null)
 				{
 					this.DeWin.AppendText(
-						string.Format(CultureInfo.InvariantCulture, "\r\n{0}\r\n", new object[] { Properties.Resources.UpdateFailedWithError }));
-					programUpdateSuccessful = false;
+						string.Format(CultureInfo.InvariantCulture, "\r\n{0}\r\n", Properties.Resources.UpdateFailedWithError));
 					this.DeWin.AppendText(
-						string.Format(CultureInfo.InvariantCulture, "\r\n{0}\r\n", new object[] { e.Error.Message }));
+						string.Format(CultureInfo.InvariantCulture, "\r\n{0}\r\n", e.Error.Message));
 					if (this.ApexControllerInstance.VerboseLogging)
 					{
 						this.DeWin.AppendText(
-							string.Format(CultureInfo.InvariantCulture, "\r\n{0}\r\n", new object[] { e.Error.ToString() }));
+							string.Format(CultureInfo.InvariantCulture, "\r\n{0}\r\n", e.Error.ToString()));
 					}
 
 					// This error type gets an extra dialog asking the user to run the operation
@@ -340,15 +338,13 @@ namespace SelriVia
 				}
 				else if (e.Cancelled)
 				{
-					programUpdateSuccessful = false;
 					this.DeWin.AppendText(
-						string.Format(CultureInfo.InvariantCulture, "\r\n{0}\r\n", new object[] { Properties.Resources.UpdateCancelled }));
+						string.Format(CultureInfo.InvariantCulture, "\r\n{0}\r\n", Properties.Resources.UpdateCancelled));
 				}
 				else
 				{
-					programUpdateSuccessful = true;
 					this.DeWin.AppendText(
-						string.Format(CultureInfo.InvariantCulture, "\r\n{0}\r\n", new object[] { Properties.Resources.UpdateComplete }));
+						string.Format(CultureInfo.InvariantCulture, "\r\n{0}\r\n", Properties.Resources.UpdateComplete));
 				}
 			}
 			finally
@@ -396,24 +392,24 @@ namespace SelriVia
 							string.Format(
 								CultureInfo.InvariantCulture,
 								"\r\n{0}\r\n",
-								new object[] { Properties.Resources.UpdateFailedWithError }));
+								Properties.Resources.UpdateFailedWithError));
 						this.DeWin.AppendText(
-							string.Format(CultureInfo.InvariantCulture, "\r\n{0}\r\n", new object[] { e2.Error.Message }));
+							string.Format(CultureInfo.InvariantCulture, "\r\n{0}\r\n", e2.Error.Message));
 						if (this.ApexControllerInstance.VerboseLogging)
 						{
 							this.DeWin.AppendText(
-								string.Format(CultureInfo.InvariantCulture, "\r\n{0}\r\n", new object[] { e2.Error.ToString() }));
+								string.Format(CultureInfo.InvariantCulture, "\r\n{0}\r\n", e2.Error.ToString()));
 						}
 					}
 					else if (e2.Cancelled)
 					{
 						this.DeWin.AppendText(
-							string.Format(CultureInfo.InvariantCulture, "\r\n{0}\r\n", new object[] { Properties.Resources.UpdateCancelled }));
+							string.Format(CultureInfo.InvariantCulture, "\r\n{0}\r\n", Properties.Resources.UpdateCancelled));
 					}
 					else
 					{
 						this.DeWin.AppendText(
-							string.Format(CultureInfo.InvariantCulture, "\r\n{0}\r\n", new object[] { Properties.Resources.UpdateComplete }));
+							string.Format(CultureInfo.InvariantCulture, "\r\n{0}\r\n", Properties.Resources.UpdateComplete));
 					}
 
 					this.groupBoxFlashProgramming.Enabled = true;
@@ -436,18 +432,18 @@ namespace SelriVia
 								string.Format(
 									CultureInfo.InvariantCulture,
 									Properties.Resources.UploadingWebFile,
-									new object[] { e2.FileName }));
+									e2.FileName));
 							this.DeWin.AppendText("\r\n");
 							break;
 
 						case WebpageStatusEventArgs.StatusCode.Success:
 							this.DeWin.AppendText(
-								string.Format(CultureInfo.InvariantCulture, "{0}\r\n", new object[] { Properties.Resources.FileUploadSuccess }));
+								string.Format(CultureInfo.InvariantCulture, "{0}\r\n", Properties.Resources.FileUploadSuccess));
 							break;
 
 						case WebpageStatusEventArgs.StatusCode.Failure:
 							this.DeWin.AppendText(
-								string.Format(CultureInfo.InvariantCulture, "{0}\r\n", new object[] { Properties.Resources.FileUploadFailed }));
+								string.Format(CultureInfo.InvariantCulture, "{0}\r\n", Properties.Resources.FileUploadFailed));
 							break;
 					}
 
@@ -462,7 +458,7 @@ namespace SelriVia
 					}
 
 					this.DeWin.AppendText(
-						string.Format(CultureInfo.InvariantCulture, "{0}\r\n", new object[] { e2.Message }));
+						string.Format(CultureInfo.InvariantCulture, "{0}\r\n", e2.Message));
 				};
 			}
 
@@ -501,13 +497,10 @@ namespace SelriVia
 				this.browsedAddress = string.Format(
 					CultureInfo.InvariantCulture,
 					"{0}.{1}.{2}.{3}",
-					new object[]
-						{
-							browse.SelectedApex.LastKnownIpAddress[0].ToString(CultureInfo.InvariantCulture),
-							browse.SelectedApex.LastKnownIpAddress[1].ToString(CultureInfo.InvariantCulture),
-							browse.SelectedApex.LastKnownIpAddress[2].ToString(CultureInfo.InvariantCulture),
-							browse.SelectedApex.LastKnownIpAddress[3].ToString(CultureInfo.InvariantCulture)
-						});
+					browse.SelectedApex.LastKnownIpAddress[0].ToString(CultureInfo.InvariantCulture),
+					browse.SelectedApex.LastKnownIpAddress[1].ToString(CultureInfo.InvariantCulture),
+					browse.SelectedApex.LastKnownIpAddress[2].ToString(CultureInfo.InvariantCulture),
+					browse.SelectedApex.LastKnownIpAddress[3].ToString(CultureInfo.InvariantCulture));
 				this.textBoxHttpIpAddress.Text = this.browsedAddress;
 				// WriteValue pushes the text into the bound controller property at once, without
 				// waiting for the box to lose focus.

@@ -73,21 +73,8 @@ namespace SelriVia
             // the shared parent key, so that whole tree would be deleted.
             string keyPath = FormRegKey(applicationName, null);
 
-            RegistryKey settingsKey = null;
-
-            try
-            {
-                // An absent key means nothing was saved, so there is nothing to reset.
-                Registry.CurrentUser.DeleteSubKeyTree(keyPath, false);
-            }
-            finally
-            {
-                if (settingsKey != null)
-                {
-                    settingsKey.Close();
-                }
-            }
-            return;
+            // An absent key means nothing was saved, so there is nothing to reset.
+            Registry.CurrentUser.DeleteSubKeyTree(keyPath, false);
         }
         
         /// <summary>
@@ -131,13 +118,7 @@ namespace SelriVia
                     return defaultValue;
                 }
 
-                Object returnValue = settingsKey.GetValue(key, defaultValue);
-                if (returnValue == null)
-                {
-                    return null;
-                }
-
-                return returnValue;
+                return settingsKey.GetValue(key, defaultValue);
             }
             finally
             {
@@ -213,10 +194,6 @@ namespace SelriVia
                  // The registry kind follows the CLR type of value: an int is stored as DWORD and
                  // a string as REG_SZ.
                  settingsKey.SetValue(kKey, value);
-            }
-            catch (Exception)
-            {
-                throw;
             }
             finally
             {
@@ -549,10 +526,8 @@ namespace SelriVia
                 // find an IP address on the host that matches the subnet of the controller
                 // so, a controller at 192.168.0.1 would yield 192.168.0.104
 
-                IPHostEntry myself;
-
                 // An empty host name returns the addresses of the local machine.
-                myself = System.Net.Dns.GetHostEntry(String.Empty);
+                IPHostEntry myself = System.Net.Dns.GetHostEntry(String.Empty);
 
                 // The first IPv4 address whose text contains the subnet prefix is used. A
                 // ControllerIPAddress with no dot gives an empty prefix, which matches the first
