@@ -226,41 +226,41 @@ namespace SelriVia
 			this.button2 = new Button();
 			this.button3 = new Button();
 			this.SuspendLayout();
-			@resources.ApplyResources(this.textBox1, "textBox1");
+			resources.ApplyResources(this.textBox1, "textBox1");
 			this.textBox1.BorderStyle = BorderStyle.None;
 			this.textBox1.Name = "textBox1";
 			this.textBox1.ReadOnly = true;
 			// 
 			// button1
 			// 
-			@resources.ApplyResources(this.button1, "button1");
+			resources.ApplyResources(this.button1, "button1");
 			this.button1.Name = "button1";
 			this.button1.UseVisualStyleBackColor = true;
 			this.button1.Click += button_Click;
 			// 
 			// pictureBox1
 			// 
-			@resources.ApplyResources(this.pictureBox1, "pictureBox1");
+			resources.ApplyResources(this.pictureBox1, "pictureBox1");
 			this.pictureBox1.Name = "pictureBox1";
 			this.pictureBox1.TabStop = false;
 			// 
 			// button2
 			// 
-			@resources.ApplyResources(this.button2, "button2");
+			resources.ApplyResources(this.button2, "button2");
 			this.button2.Name = "button2";
 			this.button2.UseVisualStyleBackColor = true;
 			this.button2.Click += button_Click;
 			// 
 			// button3
 			// 
-			@resources.ApplyResources(this.button3, "button3");
+			resources.ApplyResources(this.button3, "button3");
 			this.button3.Name = "button3";
 			this.button3.UseVisualStyleBackColor = true;
 			this.button3.Click += button_Click;
 			// 
 			// MessageForm
 			// 
-			@resources.ApplyResources(this, "$this");
+			resources.ApplyResources(this, "$this");
 			this.AutoScaleMode = AutoScaleMode.Font;
 			this.Controls.Add(this.button3);
 			this.Controls.Add(this.button2);
