@@ -1294,38 +1294,39 @@ namespace SelriVia
         /// Sends a block of memory to the RAM on the device.
         /// </summary>
         /// <param name="start">The start.</param>
-        /// <param name="Length">The length.</param>
+        /// <param name="length">The length.</param>
         /// <param name="outputBuffer">The HEX file buffer.</param>
         /// <exception cref="T:System.ApexUploaderException">Cannot communicate with Apex</exception>
-        private void UploadRAMPreCopy(int start, int Length, ref byte[] outputBuffer)
+        private void UploadRAMPreCopy(int start, int length, ref byte[] outputBuffer)
         {
             int errCount = 0;
             int cs = 0;
-            byte maxLen = 0;
+            byte groupLines = 0;
             // Rounds start down to its 4096-byte block. The offset inside that block is where the
             // data lands in the device RAM window. For example, start 8200 gives block 8192 and
             // offset 8.
             int block = (start / 4096) * 4096;
             int startOffset = start - block;
-            int fileCounter2 = start;
+            int resendFrom = start;
 
             try
             {
                 // The W command gives the RAM address (NETWORK_RAM_OFFSET plus the offset) and the
                 // byte count. The device must answer "0" before any data lines are sent.
-                this.apexCommunicationsManager.SendLine("W " + (NETWORK_RAM_OFFSET + startOffset).ToString(CultureInfo.InvariantCulture) + " " + Length.ToString(CultureInfo.InvariantCulture));
+                this.apexCommunicationsManager.SendLine("W " + (NETWORK_RAM_OFFSET + startOffset).ToString(CultureInfo.InvariantCulture) + " " + length.ToString(CultureInfo.InvariantCulture));
                 this.apexCommunicationsManager.WaitForString("0", true);
                 // Data goes out in UU-encoded lines of up to 45 bytes. After every 20 lines (900
                 // bytes) a running decimal checksum is sent and acknowledged. For example, 4096
                 // bytes make 92 lines, the last holding 1 byte, with checksums after lines 20, 40,
                 // 60, 80 and 92.
-                for (int fileCounter = start; fileCounter <= (start + Length) - 1; fileCounter += 45)
+                for (int fileCounter = start; fileCounter <= (start + length) - 1; fileCounter += 45)
                 {
-                    // maxLen counts the lines sent since the last checksum. The check runs before
-                    // the next line is sent, so the checksum covers exactly the previous 20 lines.
-                    if (maxLen == 20)
+                    // groupLines counts the lines sent since the last checksum. The check runs
+                    // before the next line is sent, so the checksum covers exactly the previous 20
+                    // lines.
+                    if (groupLines == 20)
                     {
-                        maxLen = 0;
+                        groupLines = 0;
                         this.apexCommunicationsManager.SendLine(cs.ToString(CultureInfo.InvariantCulture));
                         this.OnUploadFirmwareStatusVerbose(new FirmwareStatusEventArgs(string.Format(CultureInfo.InvariantCulture, "Sending data block: {0}", fileCounter)));
                         cs = 0;
@@ -1336,12 +1337,12 @@ namespace SelriVia
                             // it says.
                             string buffer = this.apexCommunicationsManager.WaitForString(string.Empty, true);
                             // RESEND means the device rejected the last group. Sending restarts
-                            // from fileCounter2, the first line after the last acknowledged group.
+                            // from resendFrom, the first line after the last acknowledged group.
                             // At most RETRY_COUNT resends happen in a row.
                             if (buffer.Contains("RESEND") && errCount < RETRY_COUNT)
                             {
                                 errCount += 1;
-                                fileCounter = fileCounter2;
+                                fileCounter = resendFrom;
                                 this.OnUploadFirmwareStatus(new FirmwareStatusEventArgs(string.Format(CultureInfo.InvariantCulture, "Resending corrupted data, block: {0}", fileCounter)));
                             }
                             else
@@ -1356,7 +1357,7 @@ namespace SelriVia
                                 // A good acknowledgement resets the consecutive-error count and
                                 // moves the resend point to the current line.
                                 errCount = 0;
-                                fileCounter2 = fileCounter;
+                                resendFrom = fileCounter;
                                 if (this.SimulateErrors && errCount == 1)
                                 {
                                     throw new ApexUploaderException();
@@ -1377,7 +1378,7 @@ namespace SelriVia
                             if (errCount < RETRY_COUNT)
                             {
                                 errCount += 1;
-                                fileCounter = fileCounter2;
+                                fileCounter = resendFrom;
                                 this.OnUploadFirmwareStatus(new FirmwareStatusEventArgs(string.Format(CultureInfo.InvariantCulture, "Resending corrupted data, block: {0}", fileCounter)));
                             }
                         }
@@ -1385,9 +1386,9 @@ namespace SelriVia
 
                     byte numToSend;
                     // The last line holds only the bytes left over. For example, 4096 - 91*45 = 1.
-                    if (start + Length - fileCounter < 45)
+                    if (start + length - fileCounter < 45)
                     {
-                        numToSend = (byte)(start + Length - fileCounter);
+                        numToSend = (byte)(start + length - fileCounter);
                     }
                     else
                     {
@@ -1403,10 +1404,10 @@ namespace SelriVia
                         cs = cs + outputBuffer[i];
                     }
 
-                    maxLen++;
+                    groupLines++;
                     // This is true only for the line that reaches the end of the range. The last
                     // group is then closed with its checksum even if it has fewer than 20 lines.
-                    if ((fileCounter + 45) > ((start + Length) - 1))
+                    if ((fileCounter + 45) > ((start + length) - 1))
                     {
                         this.apexCommunicationsManager.SendLine(cs.ToString(CultureInfo.InvariantCulture));
                         cs = 0;
@@ -1419,12 +1420,12 @@ namespace SelriVia
                             if (buffer.Contains("RESEND") && errCount < RETRY_COUNT)
                             {
                                 errCount += 1;
-                                fileCounter = fileCounter2;
+                                fileCounter = resendFrom;
                                 this.OnUploadFirmwareStatus(new FirmwareStatusEventArgs(string.Format(CultureInfo.InvariantCulture, "Resending corrupted data, block: {0}", fileCounter)));
                                 // The loop adds 45 before the next line, and the group's lines
                                 // are counted again from its first line.
                                 fileCounter -= 45;
-                                maxLen = 0;
+                                groupLines = 0;
                             }
                             else
                             {
@@ -1434,7 +1435,7 @@ namespace SelriVia
                                 }
 
                                 errCount = 0;
-                                fileCounter2 = fileCounter;
+                                resendFrom = fileCounter;
                                 if (this.SimulateErrors && errCount == 1)
                                 {
                                     throw new ApexUploaderException();
@@ -1452,10 +1453,10 @@ namespace SelriVia
                             if (errCount < RETRY_COUNT)
                             {
                                 errCount += 1;
-                                fileCounter = fileCounter2;
+                                fileCounter = resendFrom;
                                 this.OnUploadFirmwareStatus(new FirmwareStatusEventArgs(string.Format(CultureInfo.InvariantCulture, "Resending corrupted data, block: {0}", fileCounter)));
                                 fileCounter -= 45;
-                                maxLen = 0;
+                                groupLines = 0;
                             }
                         }
                     }
@@ -1640,14 +1641,13 @@ namespace SelriVia
                 baseValue = 0x00000000;
             }
 
-            int extendedSegmentAddress = 0;
-            int extendedLinearAddress;
+            int extendedAddress = 0;
             // Before parsing, every byte up to maxValue is set to the erased value 0xff and marked
             // changed.
-            for (extendedLinearAddress = 0; extendedLinearAddress < maxValue; extendedLinearAddress++)
+            for (int address = 0; address < maxValue; address++)
             {
-                outputBuffer[extendedLinearAddress] = 0xff;
-                outputChangeBuffer[extendedSegmentAddress + extendedLinearAddress] = true;
+                outputBuffer[address] = 0xff;
+                outputChangeBuffer[address] = true;
             }
 
             StreamReader srSourceFile = null;
@@ -1656,7 +1656,7 @@ namespace SelriVia
                 srSourceFile = new StreamReader(filePath);
                 bool warnLength = false;
                 bool warnRam = false;
-                int segmentBaseAddress = 0;
+                int recordAddress = 0;
                 // minAddress starts at the top and maxAddress at the base, so the first data
                 // record sets both.
                 int minAddress = maxValue - 1 + baseValue;
@@ -1690,31 +1690,31 @@ namespace SelriVia
                         {
                             // The data address is the 16-bit record offset plus the base set by
                             // the last type 2 or 4 record.
-                            segmentBaseAddress = extendedSegmentAddress + Utilities.CInt(thisLine.Substring(3, 4));
+                            recordAddress = extendedAddress + Utilities.CInt(thisLine.Substring(3, 4));
                             // Records outside the buffer are checksummed but not stored, and a
                             // warning is given once.
-                            if (((segmentBaseAddress + numBytes) - baseValue) <= maxValue && (segmentBaseAddress - baseValue) >= 0)
+                            if (((recordAddress + numBytes) - baseValue) <= maxValue && (recordAddress - baseValue) >= 0)
                             {
                                 checkSum = (short)((checkSum + Utilities.CShort(thisLine.Substring(3, 2))) % 256);
                                 checkSum = (short)((checkSum + Utilities.CShort(thisLine.Substring(5, 2))) % 256);
 
                                 // Records may come in any order, so each one widens the range
                                 // on either side.
-                                if (segmentBaseAddress + numBytes - 1 > maxAddress)
+                                if (recordAddress + numBytes - 1 > maxAddress)
                                 {
-                                    maxAddress = segmentBaseAddress + numBytes - 1;
+                                    maxAddress = recordAddress + numBytes - 1;
                                 }
 
-                                if (segmentBaseAddress < minAddress)
+                                if (recordAddress < minAddress)
                                 {
-                                    minAddress = segmentBaseAddress;
+                                    minAddress = recordAddress;
                                 }
 
                                 for (int numberCounter = 0; numberCounter < numBytes; numberCounter++)
                                 {
                                     byte data = Utilities.CByte(thisLine.Substring(9 + (numberCounter * 2), 2));
-                                    outputBuffer[segmentBaseAddress - baseValue + numberCounter] = data;
-                                    outputChangeBuffer[segmentBaseAddress - baseValue + numberCounter] = true;
+                                    outputBuffer[recordAddress - baseValue + numberCounter] = data;
+                                    outputChangeBuffer[recordAddress - baseValue + numberCounter] = true;
                                     checkSum = (short)((checkSum + data) % 256);
                                 }
 
@@ -1756,7 +1756,7 @@ namespace SelriVia
 
                             if (usingRam && !warnRam)
                             {
-                                if ((segmentBaseAddress + numBytes < NETWORK_RAM_OFFSET && segmentBaseAddress > 1073742111) || (segmentBaseAddress + numBytes + 1 > 1073741824 + this.RamSize - 288))
+                                if ((recordAddress + numBytes < NETWORK_RAM_OFFSET && recordAddress > 1073742111) || (recordAddress + numBytes + 1 > 1073741824 + this.RamSize - 288))
                                 {
                                     warnRam = true;
                                 }
@@ -1777,10 +1777,10 @@ namespace SelriVia
                         }
                         else if (lineType == 2)
                         {
-                            segmentBaseAddress = Utilities.CInt(thisLine.Substring(3, 4));
+                            recordAddress = Utilities.CInt(thisLine.Substring(3, 4));
                             // Address records must have a zero offset field and the fixed data
                             // length. Anything else is rejected.
-                            if (segmentBaseAddress != 0 || numBytes != 2)
+                            if (recordAddress != 0 || numBytes != 2)
                             {
                                 throw new ApexUploaderException("Invalid or unsupported HEX file!");
                             }
@@ -1789,7 +1789,7 @@ namespace SelriVia
                             checkSum = (short)((checkSum + Utilities.CShort(thisLine.Substring(5, 2))) % 256);
                             // A type 2 segment is multiplied by 16. For example, 0x1000 gives a
                             // base of 0x10000.
-                            extendedSegmentAddress = Utilities.CInt(thisLine.Substring(9, 4)) * 0x10;
+                            extendedAddress = Utilities.CInt(thisLine.Substring(9, 4)) * 0x10;
                             checkSum = (short)((checkSum + Utilities.CShort(thisLine.Substring(9, 2))) % 256);
                             checkSum = (short)((checkSum + Utilities.CShort(thisLine.Substring(11, 2))) % 256);
                             checkSum = (short)((checkSum + Utilities.CShort(thisLine.Substring(13, 2))) % 256);
@@ -1800,8 +1800,8 @@ namespace SelriVia
                         }
                         else if (lineType == 3)
                         {
-                            segmentBaseAddress = Utilities.CInt(thisLine.Substring(3, 4));
-                            if (segmentBaseAddress != 0 || numBytes != 4)
+                            recordAddress = Utilities.CInt(thisLine.Substring(3, 4));
+                            if (recordAddress != 0 || numBytes != 4)
                             {
                                 throw new ApexUploaderException("Invalid or unsupported HEX file!");
                             }
@@ -1823,8 +1823,8 @@ namespace SelriVia
                         }
                         else if (lineType == 4)
                         {
-                            segmentBaseAddress = Utilities.CInt(thisLine.Substring(3, 4));
-                            if (segmentBaseAddress != 0 || numBytes != 2)
+                            recordAddress = Utilities.CInt(thisLine.Substring(3, 4));
+                            if (recordAddress != 0 || numBytes != 2)
                             {
                                 throw new ApexUploaderException("Invalid or unsupported HEX file!");
                             }
@@ -1833,7 +1833,7 @@ namespace SelriVia
                             checkSum = (short)((checkSum + Utilities.CShort(thisLine.Substring(5, 2))) % 256);
                             // A type 4 upper word is shifted by 16 bits. For example, 0x0001 gives
                             // a base of 0x10000.
-                            extendedSegmentAddress = Utilities.CInt(thisLine.Substring(9, 4)) * 0x10000;
+                            extendedAddress = Utilities.CInt(thisLine.Substring(9, 4)) * 0x10000;
                             checkSum = (short)((checkSum + Utilities.CShort(thisLine.Substring(9, 2))) % 256);
                             checkSum = (short)((checkSum + Utilities.CShort(thisLine.Substring(11, 2))) % 256);
                             checkSum = (short)((checkSum + Utilities.CShort(thisLine.Substring(13, 2))) % 256);
@@ -1844,8 +1844,8 @@ namespace SelriVia
                         }
                         else if (lineType == 5)
                         {
-                            segmentBaseAddress = Utilities.CInt(thisLine.Substring(3, 4));
-                            if (segmentBaseAddress != 0 || numBytes != 4)
+                            recordAddress = Utilities.CInt(thisLine.Substring(3, 4));
+                            if (recordAddress != 0 || numBytes != 4)
                             {
                                 throw new ApexUploaderException("Invalid or unsupported HEX file!");
                             }

@@ -323,7 +323,7 @@ using System.Windows.Forms;
 		{
 			ApexControllerInstance.OnUploadFirmwareStatusVerbose(new FirmwareStatusEventArgs(string.Format(
 				CultureInfo.InvariantCulture, "Looking for: '{0}'", searchFor + (includeEOL ? "<cr>" : ""))));
-			StringBuilder tStr = new StringBuilder();
+			StringBuilder received = new StringBuilder();
 
 			if (includeEOL)
 			{
@@ -338,30 +338,30 @@ using System.Windows.Forms;
 				{
 					if (recievedCharacters.Length > 0)
 					{
-						tStr.Append(recievedCharacters.ToString());
+						received.Append(recievedCharacters.ToString());
 						recievedCharacters = new StringBuilder(1024);
 					}
 				}
 
 				ApexControllerInstance.OnUploadFirmwareStatusVerbose(new FirmwareStatusEventArgs(
-				string.Format(CultureInfo.InvariantCulture, "Test string (rcv buffer): {0}", tStr.ToString())));
+				string.Format(CultureInfo.InvariantCulture, "Test string (rcv buffer): {0}", received.ToString())));
 
                 // The whole accumulated text is searched on each pass, so a match split across
                 // datagrams is still found.
-                int cmpResult = tStr.ToString().IndexOf(searchFor, StringComparison.OrdinalIgnoreCase);
+                int cmpResult = received.ToString().IndexOf(searchFor, StringComparison.OrdinalIgnoreCase);
 				if (cmpResult >= 0)
 				{
 					ApexControllerInstance.OnUploadFirmwareStatusVerbose(new FirmwareStatusEventArgs("Match found"));
-					return tStr.ToString();
+					return received.ToString();
 				}
 
 				if (!string.IsNullOrEmpty(failCase))
 				{
-                    cmpResult = tStr.ToString().IndexOf(failCase, StringComparison.OrdinalIgnoreCase);
+                    cmpResult = received.ToString().IndexOf(failCase, StringComparison.OrdinalIgnoreCase);
 					if (cmpResult >= 0)
 					{
 						ApexControllerInstance.OnUploadFirmwareStatusVerbose(new FirmwareStatusEventArgs("Match found"));
-						return tStr.ToString();
+						return received.ToString();
 					}
 				}
 

@@ -157,9 +157,9 @@ namespace SelriVia
         /// </summary>
         /// <param name="applicationName"> Prefix to use as application name on the registry path </param>
         /// <param name="section"> group of settings </param>
-        /// <param name="kKey"> setting to save </param>
+        /// <param name="key"> setting to save </param>
         /// <param name="value"> setting value </param>
-        internal static void SaveSetting(String applicationName, String section, String kKey, Object value)
+        internal static void SaveSetting(String applicationName, String section, String key, Object value)
         {
             
             // Unlike GetSetting, empty parts raise ArgumentException, and value itself is not
@@ -174,7 +174,7 @@ namespace SelriVia
                 throw new System.ArgumentException("PathNullOrEmpty");
             }
 
-            if (string.IsNullOrEmpty(kKey))
+            if (string.IsNullOrEmpty(key))
             {
                 throw new System.ArgumentException("PathNullOrEmpty");
             }
@@ -193,7 +193,7 @@ namespace SelriVia
             {
                  // The registry kind follows the CLR type of value: an int is stored as DWORD and
                  // a string as REG_SZ.
-                 settingsKey.SetValue(kKey, value);
+                 settingsKey.SetValue(key, value);
             }
             finally
             {
@@ -233,85 +233,85 @@ namespace SelriVia
         /// </summary>
         internal static string UUEncode(int start, byte length, byte[] buffer)
         {
-            byte b;
+            byte count;
 
             // A zero count is written as 0x60 (backtick) instead of a space, so length 0 yields
             // the one-character line "`".
             if (length == 0)
             {
-                b = 0x60;
+                count = 0x60;
             }
             else
             {
-                b = (byte)(length + 0x20);
+                count = (byte)(length + 0x20);
             }
 
-            string Line = string.Empty;
-            Line = Line + (char)b;
+            string line = ((char)count).ToString();
             // Bytes past the end of the range are read as zero to pad the last group to three. The
             // count character tells the reader how many bytes are real.
             for (int i = start; i <= start + length - 1; i = i + 3)
             {
+                byte first;
                 if (i < start + length)
                 {
-                    b = buffer[i];
+                    first = buffer[i];
                 }
                 else
                 {
-                    b = 0;
+                    first = 0;
                 }
 
-                byte b2;
+                byte second;
                 if (i+1 < start + length)
                 {
-                    b2= buffer[i+1];
+                    second = buffer[i+1];
                 }
                 else
                 {
-                    b2 = 0x00;
+                    second = 0x00;
                 }
 
-                byte c;
+                byte third;
                 if (i+2 < start + length)
                 {
-                    c = buffer[i+2];
+                    third = buffer[i+2];
                 }
                 else
                 {
-                    c = 0x00;
+                    third = 0x00;
                 }
 
                 // Each output character is a 6-bit value plus 0x20, with 0 sent as 0x60 instead of
                 // a space. For "ABC" (0x41 0x42 0x43) the values are 16, 20, 9, 3 and the line is
                 // "#04)#".
-                byte b4 = (byte)((c & 0x3F) + 0x20);
-                if (b4 == 0x20)
+                byte character4 = (byte)((third & 0x3F) + 0x20);
+                if (character4 == 0x20)
                 {
-                    b4 = 0x60;
+                    character4 = 0x60;
                 }
 
-                byte b3 = (byte)((c & 0xC0) / 0x40 + (b2 & 15) * 4 + 0x20);
-                if (b3 == 0x20)
+                byte character3 = (byte)((third & 0xC0) / 0x40 + (second & 15) * 4 + 0x20);
+                if (character3 == 0x20)
                 {
-                    b3 = 0x60;
+                    character3 = 0x60;
                 }
 
-                byte b5 = (byte)((b2 & 240) / 0x10 + (b & 3) * 0x10 + 0x20);
-                if (b5 == 0x20)
+                byte character2 = (byte)((second & 240) / 0x10 + (first & 3) * 0x10 + 0x20);
+                if (character2 == 0x20)
                 {
-                    b5 = 0x60;
+                    character2 = 0x60;
                 }
 
-                byte b6 = (byte)((b & 0xFC) / 4 + 0x20);
-                if (b6 == 0x20)
+                byte character1 = (byte)((first & 0xFC) / 4 + 0x20);
+                if (character1 == 0x20)
                 {
-                    b6 = 0x60;
+                    character1 = 0x60;
                 }
 
-                Line = Line + (char)b6 + (char)b5 + (char)b3 + (char)b4;
+                line = line + (char)character1 + (char)character2 + (char)character3 + (char)character4;
             }
 
-            return Line;
+            return line;
         }
 
         /// <summary>
@@ -465,9 +465,9 @@ namespace SelriVia
         {
             get
             {
-                foreach (string args in System.Environment.GetCommandLineArgs())
+                foreach (string arg in System.Environment.GetCommandLineArgs())
                 {
-                    if (String.Equals(args, "NoArp", StringComparison.OrdinalIgnoreCase) == true)
+                    if (String.Equals(arg, "NoArp", StringComparison.OrdinalIgnoreCase) == true)
                     {
                         return false;
                     }
@@ -514,7 +514,7 @@ namespace SelriVia
                 throw new ApexUploaderException(Resources.BadHostnameOrIPAddress);
             }
 
-            string Interface = null;
+            string localAddress = null;
 
             // if its Unix, then we don't need to specify an interface
             if (Environment.OSVersion.Platform != PlatformID.MacOSX && Environment.OSVersion.Platform != PlatformID.Unix)
@@ -531,25 +531,26 @@ namespace SelriVia
 
                 // The first IPv4 address whose text contains the subnet prefix is used. A
                 // ControllerIPAddress with no dot gives an empty prefix, which matches the first
-                // IPv4 address. No match leaves Interface null, so the two-argument form is used.
+                // IPv4 address. No match leaves localAddress null, so the two-argument form is
+                // used.
                 foreach (IPAddress address in myself.AddressList)
                 {
                     if (address.AddressFamily == AddressFamily.InterNetwork && address.ToString().IndexOf(subnet) >= 0)
                     {
-                        Interface = address.ToString();
+                        localAddress = address.ToString();
                         break;
                     }
                 }
                 controller.HttpIPAddress = controller.HttpIPAddress; // hack for the property to find the local interface
             }
 
-            if (string.IsNullOrEmpty(Interface) == true)
+            if (string.IsNullOrEmpty(localAddress) == true)
             {
                 return string.Format(CultureInfo.InvariantCulture, "-s {0} {1}", SanitizeArpArgument(controller.IPAddress), SanitizeArpArgument(controller.MacAddress));
             }
             else
             {
-                return string.Format(CultureInfo.InvariantCulture, "-s {0} {1} {2}", SanitizeArpArgument(controller.IPAddress), SanitizeArpArgument(controller.MacAddress), SanitizeArpArgument(Interface));
+                return string.Format(CultureInfo.InvariantCulture, "-s {0} {1} {2}", SanitizeArpArgument(controller.IPAddress), SanitizeArpArgument(controller.MacAddress), SanitizeArpArgument(localAddress));
             }
         }
 
@@ -837,22 +838,22 @@ namespace SelriVia
                 string[] results = arpProcess.StandardOutput.ReadToEnd().Split("\r\n".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
                 arpProcess.WaitForExit();
 
-                foreach (string string1 in results)
+                foreach (string line in results)
                 {
-                    controller.OnUploadFirmwareStatusVerbose(new FirmwareStatusEventArgs(String.Format(CultureInfo.InvariantCulture, Properties.Resources.RemoveArpEntryTest, string1)));
+                    controller.OnUploadFirmwareStatusVerbose(new FirmwareStatusEventArgs(String.Format(CultureInfo.InvariantCulture, Properties.Resources.RemoveArpEntryTest, line)));
                     // works for Windows
-                    if (string1.IndexOf(controller.MacAddress, StringComparison.OrdinalIgnoreCase) >= 0)
+                    if (line.IndexOf(controller.MacAddress, StringComparison.OrdinalIgnoreCase) >= 0)
                     {
                         // A Windows line starts with the address; a Linux line ("? (address) at
                         // MAC ...") holds it in parentheses as its second word.
-                        string[] values = string1.Split(" ".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-                        RemoveHostArpEntry(string1.Contains("(") ? values[1] : values[0], controller);
+                        string[] values = line.Split(" ".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                        RemoveHostArpEntry(line.Contains("(") ? values[1] : values[0], controller);
                     }
                     // works for Linux. Convert the MAC address back to the BSD way of representing it with ':' except the leading zero.
-                    else if (string1.IndexOf(controller.MacAddress.Substring(1).Replace('-', ':'), StringComparison.OrdinalIgnoreCase) >= 0)
+                    else if (line.IndexOf(controller.MacAddress.Substring(1).Replace('-', ':'), StringComparison.OrdinalIgnoreCase) >= 0)
                     {
-                        string[] values = string1.Split(" ".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-                        RemoveHostArpEntry(string1.Contains("(") ? values[1] : values[0], controller);
+                        string[] values = line.Split(" ".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                        RemoveHostArpEntry(line.Contains("(") ? values[1] : values[0], controller);
                     }
                 }
             }
