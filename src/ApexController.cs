@@ -1053,10 +1053,10 @@ namespace SelriVia
 
                         errorCount += 1;
                     }
-                    while (errorCount < 5);
+                    while (errorCount < RETRY_COUNT);
 
                     // After five failures the block is not in flash, so the upload ends here.
-                    if (errorCount >= 5)
+                    if (errorCount >= RETRY_COUNT)
                     {
                         throw new ApexUploaderException("Cannot communicate with Apex");
                     }

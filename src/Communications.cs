@@ -206,7 +206,7 @@ using System.Windows.Forms;
 				}
 				catch (SocketException se)//Socket in use
 				{
-					if (se.ErrorCode == 10048)
+					if (se.SocketErrorCode == SocketError.AddressAlreadyInUse)
 					{
 						Thread.Sleep(100);//This might be a terrible idea.
 						continue;
@@ -422,7 +422,7 @@ using System.Windows.Forms;
 					// tells the client the the port you were sending to is “unreachable” and,
 					// in some cases, Windows raises an unhandled exception when this happens.
 					// Linux and macOS report the same ICMP message as 10061 (WSAECONNREFUSED).
-					if (exception.ErrorCode != 10054 && exception.ErrorCode != 10061)
+					if (exception.SocketErrorCode != SocketError.ConnectionReset && exception.SocketErrorCode != SocketError.ConnectionRefused)
 					{
 						throw;
 					}

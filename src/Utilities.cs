@@ -361,7 +361,7 @@ namespace SelriVia
                 {
                     return (byte)((address - 32768) / 32768 + 8);
                 }
-                if (address >= 491520 && address < 516096)
+                if (address >= 491520 && address < ApexController.MaxFlash)
                 {
                     return (byte)((address - 491520) / 4096 + 22);
                 }
