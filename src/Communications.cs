@@ -586,8 +586,8 @@ public class ConfigureApex : Form
 			if (this.radioButtonAutomatic.Checked)
 			{
 				newApexValues.DhcpMode = 0x01;
-				newApexValues.LastKnownIpAddress = IPAddress.Parse("0.0.0.0").GetAddressBytes();
-				newApexValues.CurrentIpAddress = IPAddress.Parse("0.0.0.0").GetAddressBytes();
+				newApexValues.LastKnownIpAddress = IPAddress.Any.GetAddressBytes();
+				newApexValues.CurrentIpAddress = IPAddress.Any.GetAddressBytes();
 			}
 			else
 			{
